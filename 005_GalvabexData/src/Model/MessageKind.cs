@@ -39,3 +39,13 @@ public static class MessageKinds
             + "The database was written by a later version of Galvabex."),
     };
 }
+
+/// <summary>
+/// Stored and compared by member name; renaming a member changes what code sees.
+/// </summary>
+public enum MirrorState
+{
+    Wanted,
+    Mirrored,
+    Declined,
+}

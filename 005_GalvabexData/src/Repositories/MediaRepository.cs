@@ -76,7 +76,7 @@ public sealed class MediaRepository
     {
         ArgumentNullException.ThrowIfNull(id);
 
-        return _db.ReadAsync(connection =>
+        return _db.ReadAsync<int?>(connection =>
         {
             // The rank is the number of rows that sort ahead of the id under FeedOrder: a later
             // created_at, or the same created_at with a greater id, because the tie-break is id

@@ -1,0 +1,1 @@
+namespace Galvabex.Tests.Data;
