@@ -5,7 +5,7 @@ public interface IChannelReader
     /// <summary>
     /// Opens the channel file and drains the carrier message.
     /// </summary>
-    Task<ChannelDownload> FetchAsync(
+    Task<ChannelDownload?> FetchAsync(
         long messageId,
         IProgress<long>? progress = null,
         CancellationToken cancellationToken = default);

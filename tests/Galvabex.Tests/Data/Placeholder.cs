@@ -1,1 +1,0 @@
-namespace Galvabex.Tests.Data;
