@@ -6,6 +6,15 @@ namespace Galvabex.Mirror;
 
 public readonly record struct IncomingCleanup(int Removed, int Failed);
 
+/// <summary>Whether the volume has room for what a pass wants.</summary>
+public enum FreeSpaceVerdict
+{
+    /// <summary>The volume's free space could not be read.</summary>
+    Unknown,
+    Enough,
+    Insufficient,
+}
+
 /// <summary>Free space on the volume behind the mirror root versus wanted bytes plus headroom.</summary>
 public sealed record FreeSpaceReport
 {

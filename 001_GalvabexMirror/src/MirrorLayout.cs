@@ -150,6 +150,10 @@ public static class MirrorLayout
                     nameof(absolutePath));
         }
 
+        // The prefix is Windows' own; elsewhere the path is already the form the file system takes.
+        if (!OperatingSystem.IsWindows())
+            return normalized;
+
         // A share path loses its leading two slashes: \\host\share\a becomes \\?\UNC\host\share\a.
         return normalized.StartsWith(@"\\", StringComparison.Ordinal)
             ? @"\\?\UNC\" + normalized[2..]

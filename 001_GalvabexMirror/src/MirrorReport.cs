@@ -1,5 +1,4 @@
 using Galvabex.Data;
-using Galvabex.Device;
 using Galvabex.Protocol;
 
 namespace Galvabex.Mirror;
@@ -45,3 +44,24 @@ public sealed record MirrorScanReport
     public int WouldDecline { get; init; }
     public IReadOnlyList<string> HeldBack { get; init; } = [];
 }
+
+/// <summary>How far a scan could see the folder.</summary>
+public enum ScanOutcome
+{
+    /// <summary>Every entry was read.</summary>
+    Sound,
+
+    /// <summary>Something below the root could not be read; nothing is declined.</summary>
+    NotSound,
+
+    /// <summary>The root itself could not be read; the pass stops there.</summary>
+    Incomplete,
+}
+
+/// <summary>A placement found again under another path by its file ID, and confirmed by its size.</summary>
+public sealed record ConfirmedIdentity(string Id, string RelativePath, long Length, string NtfsFileId);
+
+/// <summary>
+/// A placement that an unclaimed file of the same length matches by its leading and trailing bytes.
+/// </summary>
+public sealed record ProposedIdentity(string Id, string RelativePath, long Length);

@@ -75,8 +75,8 @@ public sealed partial class MirrorScan
             {
                 Outcome = ScanOutcome.Incomplete,
                 Failures = walk.Failures,
-                Awaited = library.Count(row => row.State != MirrorState.Tombstoned && row.RelativePath is null),
-                Tombstoned = library.Count(row => row.State == MirrorState.Tombstoned),
+                Awaited = library.Count(row => row.State != MirrorState.Declined && row.RelativePath is null),
+                Tombstoned = library.Count(row => row.State == MirrorState.Declined),
             };
         }
 
@@ -85,7 +85,7 @@ public sealed partial class MirrorScan
         foreach (var placement in library)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            if (placement.State == MirrorState.Tombstoned)
+            if (placement.State == MirrorState.Declined)
             {
                 tombstoned++;
                 continue;
@@ -147,7 +147,7 @@ public sealed partial class MirrorScan
             Moves = [.. moves.Values],
             Proposals = proposals,
             Failures = failures,
-            Declines = sound && !tripped ? new MirrorDeclinePlan(declinable) : null,
+            Declines = sound && !tripped ? new MirrorDeclinePlan(declinable) : new([]),
             BrakeTripped = tripped,
             WouldDecline = tripped ? declinable.Count : 0,
             HeldBack = tripped ? declinable : [],
@@ -340,7 +340,7 @@ public sealed partial class MirrorScan
 
 }
 
-/// <summary>What <see cref="RecycleOnDisk"/> found on the disk, kept apart from what the database now holds.</summary>
+/// <summary>What <see cref="RecycleBin"/> found on the disk, kept apart from what the database now holds.</summary>
 public sealed record RecycleReport
 {
     public required RecycleOutcome Outcome { get; init; }
