@@ -3,7 +3,7 @@ namespace Galvabex.Telegram;
 using Galvabex.Data.Repositories;
 using Galvabex.Data.Model;
 using System.Runtime.CompilerServices;
-using TdLib.TdApi;
+using static TdLib.TdApi;
 
 /// <summary>
 /// Deletes the chosen items from the backup channel and records them in the

@@ -3,7 +3,7 @@ namespace Galvabex.Telegram;
 using Galvabex.Data.Repositories;
 using System.Runtime.CompilerServices;
 using TdLib;
-using TdLib.TdApi;
+using static TdLib.TdApi;
 
 /// <summary>
 /// Summary of one channel history scan, with Outcome always required and the counts defaulting to

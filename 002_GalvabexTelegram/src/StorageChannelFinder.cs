@@ -1,3 +1,4 @@
+using Galvabex.Protocol;
 using TdLib;
 using static TdLib.TdApi;
 
@@ -9,7 +10,7 @@ namespace Galvabex.Telegram;
 /// </summary>
 /// <remarks>
 /// <para>Every supergroup the operator is a member of is examined: its recent
-/// messages are run through <see cref="ChannelRecognition"/>. A chat that
+/// messages are run through <see cref="LooksLikeOurs"/>. A chat that
 /// carries several Galvabex volumes is a <b>candidate</b>, not an answer — the
 /// client never names the storage channel from this alone (the
 /// establish-not-trust rule). Selection of, and binding to, a specific chat is
@@ -24,6 +25,11 @@ public sealed partial class StorageChannelFinder
     private const int ChatLimit = 500;
 
     private readonly TelegramClient _client;
+
+    public StorageChannelFinder(TelegramClient client)
+    {
+        _client = client ?? throw new ArgumentNullException(nameof(client));
+    }
 
     /// <summary>
     /// What the most recent search looked at, of how many. Kept so an empty
@@ -280,6 +286,14 @@ public sealed partial class StorageChannelFinder
 
         return best;
     }
+
+    /// <summary>
+    /// Whether the message is a Galvabex upload: a file whose caption gives the key the
+    /// catalogue would store it under.
+    /// </summary>
+    public static bool LooksLikeOurs(Message message) =>
+        CloudFile.From(message) is { } file
+        && MediaProtocol.FromMessage(file.IsMedia, file.FileName, CaptionOf(message)) is not null;
 
     /// <summary>The caption of a document, photo or video message, if any.</summary>
     private static string? CaptionOf(Message message) => message.Content switch

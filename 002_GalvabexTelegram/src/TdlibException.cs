@@ -19,6 +19,13 @@ public sealed partial class TdlibException : Exception
     {
     }
 
+    public TdlibException(int code, string message)
+        : base(message)
+    {
+        Code = code;
+        ErrorMessage = message;
+    }
+
     /// <summary>The TDLib error text.</summary>
     public string ErrorMessage { get; } = string.Empty;
 

@@ -135,7 +135,7 @@ public sealed class TelegramAuth : IAsyncDisposable
     public Task CheckPasswordAsync(string password, CancellationToken cancellationToken = default) =>
         SendAsync(new TdApi.CheckAuthenticationPassword { Password = password }, cancellationToken);
 
-    /** Send Telegram's recovery email for an account whose two-step password the holder forgot. Only legal when <see cref="AuthState.WaitPassword.HasRecoveryEmail"/> is true. */
+    /** Send Telegram's recovery email for an account whose two-step password the holder forgot. Only legal when <see cref="AuthState.WaitPassword.HasRecoveryEmailAddress"/> is true. */
     public Task RequestPasswordRecoveryAsync(CancellationToken cancellationToken = default) =>
         SendAsync(new TdApi.RequestAuthenticationPasswordRecovery(), cancellationToken);
 
@@ -217,15 +217,15 @@ public sealed class TelegramAuth : IAsyncDisposable
             Delivery: DeliveryOf(wait.CodeInfo?.Type),
             NextDelivery: wait.CodeInfo?.NextType is { } next ? DeliveryOf(next) : null,
             TimeoutSeconds: wait.CodeInfo?.Timeout ?? 0,
-            Length: LengthOf(wait.CodeInfo?.Type),
+            CodeLength: LengthOf(wait.CodeInfo?.Type),
             Shape: ShapeOf(wait.CodeInfo?.Type),
             BeginsWith: BeginsWithOf(wait.CodeInfo?.Type)),
         TdApi.AuthorizationState.AuthorizationStateWaitPassword password =>
             // The hint and the recovery address both arrive blank rather than absent when the holder set neither, so each is folded to null here.
             new AuthState.WaitPassword(
-                Hint: NullIfEmpty(password.PasswordHint),
-                HasRecoveryEmail: password.HasRecoveryEmailAddress,
-                RecoveryEmailHint: NullIfEmpty(password.RecoveryEmailAddressPattern)),
+                PasswordHint: NullIfEmpty(password.PasswordHint),
+                HasRecoveryEmailAddress: password.HasRecoveryEmailAddress,
+                RecoveryEmailAddressPattern: NullIfEmpty(password.RecoveryEmailAddressPattern)),
         TdApi.AuthorizationState.AuthorizationStateWaitRegistration registration => new AuthState.WaitRegistration(registration.TermsOfService?.Text?.Text),
         TdApi.AuthorizationState.AuthorizationStateWaitEmailAddress => new AuthState.WaitEmailAddress(),
         TdApi.AuthorizationState.AuthorizationStateWaitEmailCode wait => new AuthState.WaitEmailCode(wait.CodeInfo?.EmailAddressPattern),

@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 using Galvabex.Data;
-using TdLib.TdApi;
+using static TdLib.TdApi;
 
 namespace Galvabex.Telegram;
 

@@ -4,7 +4,7 @@ using System.Threading.Channels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TdLib;
-using TdLib.TdApi;
+using static TdLib.TdApi;
 using System.Linq;
 using Object = TdLib.TdApi.Object;
 
@@ -171,6 +171,19 @@ public sealed partial class TelegramClient : IDisposable
             _pending.TryRemove(extra, out _);
             registration.Unregister();
         }
+    }
+
+    /// <summary>The answer as the type asked for; TDLib's error becomes a <see cref="TdlibException"/>.</summary>
+    internal static T Unwrap<T>(Object answer)
+        where T : Object
+    {
+        return answer switch
+        {
+            Error error => throw new TdlibException(error.Code, error.Message),
+            T expected => expected,
+            _ => throw new InvalidOperationException(
+                $"TDLib answered {answer.GetType().Name} where {typeof(T).Name} was expected."),
+        };
     }
 
     /// <summary>Updates for as long as the caller keeps enumerating; the subscription ends when the enumeration ends.</summary>
