@@ -3,14 +3,7 @@
 namespace Galvabex.App
 {
     using global::Galvabex.App.Chrome;
-    using global::Galvabex.App.Controls;
-    using global::Galvabex.App.Conversations;
     using global::Galvabex.App.Diagnostics;
-    using global::Galvabex.App.Faces;
-    using global::Galvabex.App.Login;
-    using global::Galvabex.App.Messages;
-    using global::Galvabex.App.Resources;
-    using global::Galvabex.App.Transport;
     using global::Microsoft.UI.Xaml;
     using global::Microsoft.UI.Xaml.Automation;
     using global::Microsoft.UI.Xaml.Automation.Peers;
@@ -31,7 +24,6 @@ namespace Galvabex.App
     /// <summary>
     /// Application class.
     /// </summary>
-    [global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.Galvabex_AppVtableClasses.Galvabex_App_AppWinRTTypeDetails))]
     public partial class App : global::Microsoft.UI.Xaml.Application, global::Microsoft.UI.Xaml.Markup.IXamlMetadataProvider
     {
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2509")]

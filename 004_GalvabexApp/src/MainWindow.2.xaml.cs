@@ -130,7 +130,7 @@ public sealed partial class MainWindow : Window
     {
         var labels = new List<string>();
         labels.AddRange(candidates.Select(candidate => AppLocalisation.Strings.Format(
-            candidate.IsOwned ? AppLocalisation.Text.StorageCandidateOwned : AppLocalisation.Text.StorageCandidateFlyer,
+            candidate.IsOwnedByThisAccount ? AppLocalisation.Text.ChannelCandidateOwned : AppLocalisation.Text.ChannelCandidate,
             candidate.Title, candidate.Recognised, candidate.Sampled)));
 
         Shell.BoxChoices choices = new(labels, _mode);
@@ -244,7 +244,7 @@ public sealed partial class MainWindow : Window
         _viewer.SoundChanged += (_, sound) => _ = RememberSoundAsync(sound);
         _viewer.UseActions(
             async (id, _) => Gallery.SelectionActions.InTheViewer(
-                Gallery.SelectionActions.For(await FactsAsync(new[] { id }), Can())),
+                Gallery.SelectionActions.For(await FactsAsync(new[] { id }, false), Can())),
             (action, id, index) => RunAsync(action, new[] { id }, index),
             request => ShowMenuAsync(request, _viewer));
         Surface.Children.Add(_viewer);
@@ -252,7 +252,7 @@ public sealed partial class MainWindow : Window
         _mirrorPage = new Gallery.MirrorPage { Visibility = Visibility.Collapsed };
         _mirrorPage.ChooseRequested += async (_, _) => await ChooseFolderAsync();
         _mirrorPage.FillRequested += (_, _) => FillFolderAsync();
-        _mirrorPage.RefetchRequested += (_, _) => RefetchMissingAsync();
+        _mirrorPage.RefetchRequested += (_, _) => RewantHeldBackAsync();
         _mirrorPage.AutoSyncFlipped += (_, on) => _ = SetAutoSyncAsync(on);
         Panes.Children.Add(_mirrorPage);
 
@@ -339,9 +339,9 @@ public sealed partial class MainWindow : Window
         {
             Notify(
                 Gallery.SelectionText.Saved(12),
-                progress: false,
+                working: false,
                 new Shell.ToastAction(AppLocalisation.Strings.Of(AppLocalisation.Text.ToastOpenFolder), () => { }),
-                shows: true);
+                stay: true);
             _posed = true;
         }
 
@@ -460,9 +460,9 @@ public sealed partial class MainWindow : Window
         _announcedUpdate = offer.Version;
         Notify(
             AppLocalisation.Strings.Format(AppLocalisation.Text.UpdateAvailable, offer.Version),
-            progress: false,
+            working: false,
             new Shell.ToastAction(AppLocalisation.Strings.Of(AppLocalisation.Text.UpdateNow), () => _ = UpdateNowAsync()),
-            shows: false);
+            stay: false);
     }
 
     private async Task UpdateNowAsync()
@@ -473,7 +473,7 @@ public sealed partial class MainWindow : Window
         _updating = true;
         _settingsPage?.Updating(true);
 
-        Notify(AppLocalisation.Strings.Format(AppLocalisation.Text.UpdateDownloading, 0), progress: true);
+        Notify(AppLocalisation.Strings.Format(AppLocalisation.Text.UpdateDownloading, 0), working: true);
         int said = 0;
         try
         {
@@ -485,7 +485,7 @@ public sealed partial class MainWindow : Window
                 if (shown <= said || _quitting) return;
 
                 said = shown;
-                Notify(AppLocalisation.Strings.Format(AppLocalisation.Text.UpdateDownloading, shown), progress: true);
+                Notify(AppLocalisation.Strings.Format(AppLocalisation.Text.UpdateDownloading, shown), working: true);
             })).ConfigureAwait(true);
 
             // Closing during the download abandons the install; _updating stays true, since the
@@ -499,7 +499,7 @@ public sealed partial class MainWindow : Window
             // A failure clears the flags so the offer can be tried again from settings.
             _updating = false;
             _settingsPage?.Updating(false);
-            Notify(AppLocalisation.Strings.Format(AppLocalisation.Text.UpdateFailed, error.Message), progress: false);
+            Notify(AppLocalisation.Strings.Format(AppLocalisation.Text.UpdateFailed, error.Message), working: false);
             return;
         }
 

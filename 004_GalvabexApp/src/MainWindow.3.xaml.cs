@@ -87,7 +87,7 @@ public sealed partial class MainWindow
                 if (_autoSyncOwed && !fill.IsCancellationRequested)
                 {
                     _autoSyncOwed = false;
-                    RequestAutoSync(restart: false);
+                    RequestAutoSync(now: false);
                 }
             }
         }
@@ -585,7 +585,7 @@ public sealed partial class MainWindow
     {
         // The count is zero outside the gallery or when signed out. That hides the bar even while
         // the grid still holds a selection.
-        var n = _signedIn && _pane == Pane.Gallery
+        var n = _signedIn && _pane == (int)ShellPane.Gallery
             ? _grid?.SelectedCount ?? 0 : 0;
         var on = n > 0;
         SelectionBar.Visibility = on ? Visibility.Visible : Visibility.Collapsed;
@@ -689,9 +689,9 @@ public sealed partial class MainWindow
     /// to answer for, whether the channel under it can be deleted, and the
     /// app's own trash can.</summary>
     private SelectionAbilities Can() => new(
-        MirrorDeletable: !string.IsNullOrEmpty(_mirror?.Root),
+        MirrorFolderChosen: !string.IsNullOrEmpty(_mirror?.Root),
         ChannelDeletable: _sync?.ChannelDeletable == true,
-        AppCanTrash: true);
+        DeletionBuilt: true);
 
     private async Task<SelectionFacts> FactsAsync(IReadOnlyList<string> ids, bool wholeSelection)
     {
@@ -712,11 +712,11 @@ public sealed partial class MainWindow
                 continue;
             }
 
-            if (state == MirrorState.Present)
+            if (state == MirrorState.Mirrored)
             {
                 downloaded++;
             }
-            else if (state == MirrorState.Missing)
+            else if (state == MirrorState.Declined)
             {
                 queued++;
             }
@@ -780,7 +780,7 @@ public sealed partial class MainWindow
                 break;
 
             case ItemAction.SaveACopy:
-                await SaveCopiesAsync(ids).ConfigureAwait(true);
+                await SaveCopyAsync(ids).ConfigureAwait(true);
                 break;
 
             case ItemAction.ShowInExplorer when ids.Count == 1:

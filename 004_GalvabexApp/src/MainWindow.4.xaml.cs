@@ -116,7 +116,7 @@ public sealed partial class MainWindow : Window
         IReadOnlyDictionary<string, MirrorState> states;
         try { states = await mirror.StatesAsync(ids).ConfigureAwait(true); }
         catch (Exception ex) when (ex is InvalidOperationException or DbException) { return; }
-        var copied = ids.Count(id => states.TryGetValue(id, out var state) && state == MirrorState.Ready);
+        var copied = ids.Count(id => states.TryGetValue(id, out var state) && state == MirrorState.Mirrored);
         if (copied == ids.Count)
             Notify(SelectionText.CopiedToFolder(copied), false, new ToastAction(Strings.Of(Text.ToastOpenFolder),
                 () => _ = RevealCopiesAsync(mirror, ids)));
@@ -193,9 +193,9 @@ public sealed partial class MainWindow : Window
         // Folder files go first, then the channel messages, so ApplyDeletionAsync reads mirror
         // states after the files have been removed. Without a mirror a folder-only choice does
         // nothing.
-        if (chose is DeleteScope.FolderOnly or DeleteScope.Everywhere && _mirror is { } mirror)
+        if (chose is DeleteScope.Device or DeleteScope.Everywhere && _mirror is { } mirror)
             await RemoveFilesAsync(mirror, ids).ConfigureAwait(true);
-        if (chose is DeleteScope.AllChats or DeleteScope.Everywhere)
+        if (chose is DeleteScope.Cloud or DeleteScope.Everywhere)
             await DeleteMessagesAsync(ids).ConfigureAwait(true);
     }
 
@@ -292,9 +292,9 @@ public sealed partial class MainWindow : Window
             var content = new StackPanel { Spacing = 2 };
             content.Children.Add(new TextBlock
             {
-                Text = option.Title,
+                Text = option.Label,
                 FontFamily = new FontFamily("Segoe UI Variable Text, Segoe UI"), FontSize = 15, FontWeight = Microsoft.UI.Text.FontWeights.SemiBold,
-                Foreground = new SolidColorBrush(option.EndsSomething ? palette.AttentionFg : palette.WindowFg),
+                Foreground = new SolidColorBrush(option.Warns ? palette.AttentionFg : palette.WindowFg),
             });
             content.Children.Add(new TextBlock
             {

@@ -15,6 +15,7 @@ using Galvabex.Data;
 using Galvabex.Data.Model;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
+using DispatcherQueuePriority = Microsoft.UI.Dispatching.DispatcherQueuePriority;
 using Microsoft.UI.Input;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
@@ -44,7 +45,7 @@ public sealed partial class MainWindow
         DownloadTrack.Visibility = summary.IsBusy || summary.IsPaused ? Visibility.Visible : Visibility.Collapsed;
         _downloadBar.Value = summary.Fraction;
         _downloadBar.ShowPaused = summary.IsPaused;
-        _downloadCount.Text = Strings.Format(summary.IsPaused ? Text.DownloadProgressPaused : Text.DownloadProgress, summary.Settled, summary.Total);
+        _downloadCount.Text = Strings.Format(summary.IsPaused ? Text.DownloadsPausedAt : Text.DownloadsProgress, summary.Settled, summary.Total);
         _downloadCount.Foreground = new SolidColorBrush(mode.WindowSubTextFg);
         ButtonFills.Paint(_downloadButton, Palette.StripFill(mode, false), Palette.StripFillOver(mode), Palette.StripFillPressed(mode));
         ToolTipService.SetToolTip(_downloadButton, Strings.Of(Text.PaneDownloads));
@@ -376,7 +377,7 @@ public sealed partial class MainWindow
 
     private async Task ChangePreferenceAsync(PreferenceChange change)
     {
-        if (change.Kind == Preference.Autostart)
+        if (change.Kind == Preference.LaunchAtStartup)
         {
             // Autostart is not kept in `_preferences`. It is written straight to the startup task
             // with the current start-minimised choice.

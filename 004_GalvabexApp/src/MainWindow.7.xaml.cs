@@ -100,7 +100,7 @@ namespace Galvabex.App
                 // Captured before the toast so its action keeps the saved path.
                 string saved = target.Path;
                 Notify(SelectionText.Saved(1), false,
-                    new ToastAction(Strings.Of(Text.ToastShowInFolder), () => ShowInFolder(saved)));
+                    new ToastAction(Strings.Of(Text.ToastShowInFolder), () => Reveal(saved, true)));
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
@@ -138,7 +138,7 @@ namespace Galvabex.App
                 : saved == 0 ? Strings.Of(Text.SaveCopyNoneSaved)
                 : Strings.Format(Text.SaveCopyPartly, saved, ids.Count),
                 false,
-                saved > 0 ? new ToastAction(Strings.Of(Text.ToastOpenFolder), () => ShowInFolder(path)) : null);
+                saved > 0 ? new ToastAction(Strings.Of(Text.ToastOpenFolder), () => Reveal(path, false)) : null);
         }
     }
 }

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Galvabex.App.Auth;
 using Galvabex.App.Chrome;
 using Galvabex.App.Diagnostics;
-using Galvabex.App.Fixtures;
 using Galvabex.App.Gallery;
 using Galvabex.App.Localisation;
 using Galvabex.App.Shell;
@@ -17,6 +16,7 @@ using Galvabex.App.Sync;
 using Galvabex.App.Theme;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
+using DispatcherQueueTimer = Microsoft.UI.Dispatching.DispatcherQueueTimer;
 using Microsoft.UI.Input;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
@@ -333,7 +333,7 @@ public sealed partial class MainWindow : Window
         {
             // The system's mood is followed only while the system is the
             // choice; under Day or Night it does not reach the window.
-            if (_choice == ThemeChoice.System)
+            if (_choice == ThemeChoice.MatchWindows)
             {
                 Repaint();
             }

@@ -48,7 +48,7 @@ public static class AuthMessages
     {
         CodeDelivery.TelegramApp                     => Text.DeliveryTelegramApp,
         CodeDelivery.Sms                             => Text.DeliverySms,
-        CodeDelivery.Call or CodeDelivery.FlashCall  => Text.DeliveryCall,
+        CodeDelivery.Call or CodeDelivery.MissedCall  => Text.DeliveryCall,
         CodeDelivery.Fragment                        => Text.DeliveryFragment,
         _                                            => Text.DeliveryOther,
     });
@@ -79,7 +79,7 @@ public static class AuthMessages
     public static string? Resend(CodeDelivery? next) => next switch
     {
         CodeDelivery.Sms or CodeDelivery.Firebase   => Of(Text.ResendBySms),
-        CodeDelivery.Call or CodeDelivery.FlashCall => Of(Text.ResendByCall),
+        CodeDelivery.Call or CodeDelivery.MissedCall => Of(Text.ResendByCall),
         not null                                    => Of(Text.ResendAgain),
         _                                           => null,
     };

@@ -71,7 +71,7 @@ internal sealed class CodeStep : IntroStep
 
     /// <summary>Where the code was sent — tdesktop's <c>sentCodePhrase</c>.</summary>
     public override string Description =>
-        AuthMessages.Delivery(_code?.Delivery ?? CodeDelivery.Unknown, _code?.Shape ?? CodeShape.Digits, _code?.BeginsWith);
+        AuthMessages.Delivery(_code?.Delivery ?? CodeDelivery.Other, _code?.Shape ?? CodeShape.Digits, _code?.BeginsWith);
 
     /// <summary>
     /// "Next" only for a word or a phrase — the boxes send the code themselves once they're full.

@@ -26,7 +26,7 @@ internal sealed class EmailStep : IntroStep
         Add(_code, 0, 96);
     }
 
-    public override string Title => Strings.Of(_wantsCode ? Text.IntroEmailConfirmTitle : Text.IntroEmailTitle);
+    public override string Title => Strings.Of(_wantsCode ? Text.EnterTheCode : Text.AddLoginEmail);
     public override string Description => _wantsCode ? AuthMessages.EmailCodePrompt(_pattern) : AuthMessages.EmailAddressPrompt;
     public override string ButtonText => Strings.Of(Text.ButtonNext);
     public override bool HasBack => true;

@@ -57,5 +57,5 @@ public static class IntroFlow
     /// Whether the outcome means the QR countdown starts running: only an advance
     /// that did not close the window.
     /// </summary>
-    public static bool RestartsCountdown(IntroOutcome outcome, bool closed) => outcome == IntroOutcome.Advance && !closed;
+    public static bool RestartsCountdown(IntroOutcome outcome, bool closed) => outcome == IntroOutcome.Sent && !closed;
 }

@@ -23,6 +23,13 @@ public abstract class IntroStep : Canvas
     /// </summary>
     protected const double FieldHeight = 61;
 
+    /// <summary>
+    /// Where a step's first field sits, under the title and the description, and how wide the
+    /// fields run: the whole column.
+    /// </summary>
+    protected const double ControlTop = 96;
+    protected const double ControlWidth = 300;
+
     private readonly FieldSkin _skin = new();
 
     /// <summary>

@@ -188,7 +188,7 @@ internal sealed class PasswordStep : IntroStep
         // When busy, the request is never made. The page switches to recovery mode only once the
         // request is accepted.
         if (Host.Busy || await Host.RunAsync((auth, token) =>
-                auth.RequestPasswordRecoveryAsync(token)) != IntroOutcome.Accepted)
+                auth.RequestPasswordRecoveryAsync(token)) != IntroOutcome.Sent)
         {
             return;
         }

@@ -6,7 +6,7 @@ using Microsoft.UI.Text;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using TdLib.TdApi;
+using static TdLib.TdApi;
 using Text = Galvabex.App.Localisation.Text;
 
 namespace Galvabex.App.Auth;

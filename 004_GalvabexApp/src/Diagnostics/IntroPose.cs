@@ -25,7 +25,7 @@ public static class IntroPose
         ["start"] = new(new AuthState.WaitPhoneNumber(), IntroRoute.Start),
         ["qr"] = new(new AuthState.WaitOtherDeviceConfirmation(SampleQrLink), IntroRoute.Qr),
         ["phone"] = new(new AuthState.WaitPhoneNumber(), IntroRoute.Phone),
-        ["code"] = new(new AuthState.WaitCode(SampleNumber, CodeDelivery.TelegramMessage, CodeDelivery.Sms, 60, 5, CodeShape.Code, null), null),
+        ["code"] = new(new AuthState.WaitCode(SampleNumber, CodeDelivery.TelegramApp, CodeDelivery.Sms, 60, 5, CodeShape.Digits, null), null),
         ["word"] = new(new AuthState.WaitCode(SampleNumber, CodeDelivery.Sms, null, 60, 0, CodeShape.Word, "PIN"), null),
         ["password"] = new(new AuthState.WaitPassword("the long one", true, "a**@e****e.com"), null),
         ["register"] = new(new AuthState.WaitRegistration("By signing up, you agree to the Terms of Service and confirm that you are at least 16 years old."), null),

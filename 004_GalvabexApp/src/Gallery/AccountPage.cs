@@ -371,12 +371,12 @@ public sealed class AccountPage : Grid
         // hidden then, rather than claiming there is no premium.
         _telegram.Visibility = _face.Premium is null ? Visibility.Collapsed : Visibility.Visible;
         var premium = _face.Premium ?? false;
-        _premiumState.Text = Strings.Of(premium ? Text.AccountPremiumActive : Text.AccountPremiumNone);
+        _premiumState.Text = Strings.Of(premium ? Text.AccountPremiumOn : Text.AccountPremiumOff);
         _premiumState.Foreground = premium ? _goodInk : _subInk;
         _premiumState.FontWeight = premium ? FontWeights.SemiBold : FontWeights.Normal;
         _premiumLine.Text = Strings.Of(premium
-            ? Text.AccountPremiumActiveLine
-            : Text.AccountPremiumNoneLine);
+            ? Text.AccountPremiumFast
+            : Text.AccountPremiumSlow);
         AutomationProperties.SetName(
             _premiumRow,
             Strings.Of(Text.AccountPremium) + ", " + _premiumState.Text + ". " + _premiumLine.Text);

@@ -7,7 +7,7 @@ namespace Galvabex.App.Gallery;
 public static class DeletedRows
 {
     /// <summary>
-    /// Every deleted id lands in exactly one list. Only an id whose state is Local is unlinked; a
+    /// Every deleted id lands in exactly one list. Only an id whose state is Mirrored is unlinked; a
     /// missing state or any other state means the row is dropped.
     /// </summary>
     public static RowFate Split(
@@ -22,7 +22,7 @@ public static class DeletedRows
 
         foreach (string id in deleted)
         {
-            if (states.TryGetValue(id, out MirrorState state) && state == MirrorState.Local)
+            if (states.TryGetValue(id, out MirrorState state) && state == MirrorState.Mirrored)
                 unlink.Add(id);
             else
                 drop.Add(id);

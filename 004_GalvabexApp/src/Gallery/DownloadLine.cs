@@ -135,7 +135,7 @@ internal sealed class DownloadLine : Grid
 
         // Only an active transfer shows the bar: with a fraction in 0 to 1 it fills, without one
         // it spins.
-        if (row.State == TransferState.Active)
+        if (row.State == TransferState.Downloading)
         {
             if (row.Fraction is { } fraction)
             {

@@ -3,4 +3,4 @@ namespace Galvabex.App.Gallery;
 /// <summary>
 /// What the detail page gets from the shelf when a transfer completes.
 /// </summary>
-public sealed record DownloadPicture(string Path, byte[] Bytes, int? Width, int? Height);
+public sealed record DownloadPicture(string? Path, byte[]? Bytes, int? Width, int? Height);

@@ -345,7 +345,7 @@ internal sealed class MediaControls : Grid
         _playIcon.Glyph = playing ? PauseGlyph : PlayGlyph;
         MediaViewer.Words(_play,
             playing ? Text.ViewerPause : Text.ViewerPlay,
-            playing ? Text.ViewerPauseDescribed : Text.ViewerPlayDescribed);
+            playing ? Text.ViewerPauseWithKey : Text.ViewerPlayWithKey);
     }
 
     private void PaintSpeaker()
@@ -367,8 +367,8 @@ internal sealed class MediaControls : Grid
     {
         _fullIcon.Glyph = _fullScreen ? WindowedGlyph : FullScreenGlyph;
         MediaViewer.Words(_full,
-            _fullScreen ? Text.ViewerExitFullScreen : Text.ViewerFullScreen,
-            _fullScreen ? Text.ViewerExitFullScreenDescribed : Text.ViewerFullScreenDescribed);
+            _fullScreen ? Text.ViewerLeaveFullScreen : Text.ViewerFullScreen,
+            _fullScreen ? Text.ViewerLeaveFullScreenWithKey : Text.ViewerFullScreenWithKey);
     }
 
     private void ToggleMute()

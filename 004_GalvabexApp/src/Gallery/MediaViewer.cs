@@ -495,7 +495,7 @@ public sealed class MediaViewer : Grid
     }
 
     // Position is this viewer's index, and the item is the one on screen.
-    _menu(new GridMenuRequest(_index, new Description<string>(showing), false, at));
+    _menu(new GridMenuRequest(_index, new[] { showing }, false, at));
   }
 
   private Point MoreCorner() =>
@@ -565,7 +565,7 @@ public sealed class MediaViewer : Grid
     // At low priority the retry runs after the press has finished moving focus. It is skipped when
     // the viewer has closed or already holds the keyboard in the meantime.
     DispatcherQueue.TryEnqueue(
-      DispatcherQueuePriority.Low,
+      Microsoft.UI.Dispatching.DispatcherQueuePriority.Low,
       () =>
       {
         if (IsOpen && !HasKeyboard())
@@ -1403,7 +1403,7 @@ public sealed class MediaViewer : Grid
     {
       case VirtualKey.Escape:
         e.Handled = true;
-        if (ViewerKeys.Escape(IsFullScreen) == ViewerEscape.Full)
+        if (ViewerKeys.Escape(IsFullScreen) == EscapeAction.LeaveFullScreen)
         {
           // Escape leaves full screen first, with the picture still there.
           SetFullScreen(false);

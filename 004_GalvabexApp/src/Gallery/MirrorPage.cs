@@ -189,7 +189,7 @@ public sealed class MirrorPage : Grid
 			return;
 		}
 		_counts.Text = Strings.Format(Text.MirrorCounts,
-			Count(counts, MirrorState.Mirrored), Count(counts, MirrorState.Pending), Count(counts, MirrorState.Missing));
+			Count(counts, MirrorState.Mirrored), Count(counts, MirrorState.Wanted), Count(counts, MirrorState.Declined));
 	}
 
 	public void Say(Sync.MirrorStatus status)

@@ -822,7 +822,7 @@ public sealed class PhotoGrid : Grid
             if (shown)
             {
                 PaintCheck(header.Box, fill, onPhoto: false, palette);
-                Words(header.Box, DaySelection.TakesTheDay(fill) ? Text.HeaderTakeDay : Text.HeaderClearsDay);
+                Words(header.Box, DaySelection.TakesTheDay(fill) ? Text.SelectionSelectDay : Text.SelectionClearDay);
             }
         }
     }
@@ -1621,7 +1621,7 @@ public sealed class PhotoGrid : Grid
         switch (SelectionKeys.Click(
             modifiers.HasFlag(VirtualKeyModifiers.Control),
             modifiers.HasFlag(VirtualKeyModifiers.Shift),
-            anySelected: !_selection.IsEmpty))
+            selecting: !_selection.IsEmpty))
         {
             case ClickAction.Toggle:
                 _selection.Toggle(id);
@@ -1801,7 +1801,7 @@ public sealed class PhotoGrid : Grid
         {
             var picked = _selection.Contains(IdAt(index));
             PaintCheck(box, picked ? DayFill.All : DayFill.None, onPhoto: true, palette);
-            Words(box, picked ? Text.CheckChosen : Text.CheckChoose);
+            Words(box, picked ? Text.SelectionDeselect : Text.MenuSelect);
         }
     }
 

@@ -75,6 +75,6 @@ public static class PlaybackFailure
         // 0x00000000.
         return extendedErrorCode is 0
             ? sentence
-            : Localisation.Strings.Format(Localisation.Text.VideoFailureCoded, sentence, string.Create(CultureInfo.InvariantCulture, $"0x{extendedErrorCode:X8}"));
+            : Localisation.Strings.Format(Localisation.Text.VideoWithCode, sentence, string.Create(CultureInfo.InvariantCulture, $"0x{extendedErrorCode:X8}"));
     }
 }

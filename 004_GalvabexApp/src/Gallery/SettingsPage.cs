@@ -79,7 +79,7 @@ public sealed class SettingsPage : Grid
                 Preference.CheckForUpdates => preferences.CheckForUpdates,
                 _ => false,
             };
-            row.Set(on);
+            row.Set(on, false);
             // Repainted after Set because the row's colours may depend on its state; _palette is
             // the last theme given, which is Night until UseTheme runs.
             row.Paint(_palette);

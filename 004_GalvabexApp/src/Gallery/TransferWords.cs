@@ -23,7 +23,7 @@ public static class TransferWords
 		var state = Strings.Of(NameOf(row.State));
 		// Received out of total is used only while active and with both sizes known, a finished or
 		// stopped transfer shows just its total.
-		var total = row is { State: TransferState.Active, Downloaded: { } downloaded } && row.Size is not null
+		var total = row is { State: TransferState.Downloading, Downloaded: { } downloaded } && row.Size is not null
 			? Strings.Format(Text.TransferBytesOf, FileSizes.Say(downloaded), FileSizes.Say(row.Size))
 			: FileSizes.Say(row.Size);
 		// An empty size text leaves the state word alone, rather than followed by trailing spaces.
@@ -35,7 +35,7 @@ public static class TransferWords
 	{
 		return state switch
 		{
-			TransferState.Active => Text.TransferFetching,
+			TransferState.Downloading => Text.TransferFetching,
 			TransferState.Done => Text.TransferDone,
 			TransferState.Skipped => Text.TransferSkipped,
 			TransferState.Failed => Text.TransferFailed,

@@ -44,7 +44,7 @@ public static class ViewerCaption
 	{
 		return kind switch
 		{
-			MessageKind.Picture => Text.ViewerPhotoOfMany,
+			MessageKind.Photo => Text.ViewerPhotoOfMany,
 			MessageKind.Video => Text.ViewerVideoOfMany,
 			_ => Text.ViewerFileOfMany
 		};

@@ -59,7 +59,7 @@ internal sealed class ViewerFooter : Grid
             glyph.Glyph = on ? "\uE73F" : "\uE740";
         }
 
-        MediaViewer.Words(_full, on ? Text.FullScreenOff : Text.FullScreen, on ? Text.FullScreenOffNames : Text.FullScreenNames);
+        MediaViewer.Words(_full, on ? Text.ViewerLeaveFullScreen : Text.ViewerFullScreen, on ? Text.ViewerLeaveFullScreenWithKey : Text.ViewerFullScreenWithKey);
     }
 
     /// <summary>The ⋯ button, for anchoring its menu.</summary>

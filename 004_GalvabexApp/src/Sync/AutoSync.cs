@@ -27,3 +27,16 @@ public static class AutoSync
         return running ? AutoSyncStep.Later : AutoSyncStep.Start;
     }
 }
+
+/// <summary>What <see cref="AutoSync.Decide"/> says to do.</summary>
+public enum AutoSyncStep
+{
+    /// <summary>No run now, and none owed.</summary>
+    Nothing,
+
+    /// <summary>Start a run now.</summary>
+    Start,
+
+    /// <summary>Let the running one finish, then run again.</summary>
+    Later,
+}

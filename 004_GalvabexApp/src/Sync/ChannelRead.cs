@@ -39,7 +39,7 @@ public static class ChannelRead
         ArgumentNullException.ThrowIfNull(report);
         // A stopped read says only that it was interrupted, whatever counts it gathered before it
         // stopped.
-        if (report.Outcome == WalkOutcome.Stopped) return Interrupted;
+        if (report.Outcome == WalkOutcome.Failed) return Interrupted;
         // A cache still behind outranks the brake and the counts, since those describe a channel
         // not yet fully read.
         if (report.CacheWasBehind) return CatchingUp;

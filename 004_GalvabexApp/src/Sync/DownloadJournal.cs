@@ -96,7 +96,7 @@ public sealed class DownloadJournal
         _fill[step.Id] = step.State;
         Count(step.State, +1);
 
-        if (step.State == TransferState.InFlight)
+        if (step.State == TransferState.Downloading)
         {
             _inFlight.Add(step.Id);
         }
@@ -122,7 +122,7 @@ public sealed class DownloadJournal
         ArgumentNullException.ThrowIfNull(id);
 
         // A file with no row, or one no longer in flight, is left as it is.
-        if (!_where.TryGetValue(id, out var at) || _log[at] is not { State: TransferState.InFlight } walking)
+        if (!_where.TryGetValue(id, out var at) || _log[at] is not { State: TransferState.Downloading } walking)
         {
             return;
         }
@@ -201,7 +201,7 @@ public sealed class DownloadJournal
     {
         switch (state)
         {
-            case TransferState.InFlight:
+            case TransferState.Downloading:
                 _working += by;
                 break;
             case TransferState.Done:

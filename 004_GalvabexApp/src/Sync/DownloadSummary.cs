@@ -34,3 +34,16 @@ public readonly record struct DownloadSummary(int Total, int Done, int Skipped, 
     /// <summary>How far along, 0 to 1, for whatever is filling it.</summary>
     public double Fraction => Total > 0 ? Math.Clamp((double)Settled / Total, 0, 1) : 0;
 }
+
+/// <summary>How a download pass came to stand still, when the user stood it still.</summary>
+public enum DownloadHalt
+{
+    /// <summary>Not halted: running, or ended on its own.</summary>
+    None,
+
+    /// <summary>Paused, to be carried on.</summary>
+    Paused,
+
+    /// <summary>Stopped for good.</summary>
+    Stopped,
+}

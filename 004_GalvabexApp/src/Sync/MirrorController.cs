@@ -268,7 +268,7 @@ public sealed class MirrorController : IDisposable
 
         // Only Present entries with a non-empty relative path can map to a file; every other state
         // returns null.
-        if (entry is not { State: MirrorState.Present, RelativePath.Length: > 0 })
+        if (entry is not { State: MirrorState.Mirrored, RelativePath.Length: > 0 })
         {
             return null;
         }
@@ -369,7 +369,7 @@ public sealed class MirrorController : IDisposable
         IReadOnlyDictionary<string, MirrorState> states = await StatesAsync(ids, cancellationToken).ConfigureAwait(false);
 
         // Only where the index holds it — never only where one clone believes it (ADR 0033).
-        string[] present = [.. ids.Where(id => states.TryGetValue(id, out MirrorState state) && state == MirrorState.Present)];
+        string[] present = [.. ids.Where(id => states.TryGetValue(id, out MirrorState state) && state == MirrorState.Mirrored)];
 
         var recycled = new RecycleBin();
         var gone = new List<string>(present.Length);

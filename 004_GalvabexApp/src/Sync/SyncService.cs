@@ -269,6 +269,30 @@ public sealed class SyncService : IAsyncDisposable
         }
     }
 
+    /// <summary>
+    /// Logs the account out. The running client stays, and asks for a sign-in again.
+    /// </summary>
+    /// <returns>Null when it went through; otherwise why it didn't, in words.</returns>
+    public async Task<string?> SignOutAsync(CancellationToken cancellationToken = default)
+    {
+        if (Auth is not { } auth)
+        {
+            return Strings.Of(Text.NotConnectedToTelegram);
+        }
+
+        try
+        {
+            await auth.LogOutAsync(cancellationToken).ConfigureAwait(false);
+
+            return null;
+        }
+        catch (Exception exception) when (
+            exception is InvalidOperationException or TdlibException) // stopping, or Telegram refused
+        {
+            return AuthMessages.Explain(exception);
+        }
+    }
+
     /// <summary>Asks again which channel is the storage channel.</summary>
     public void AskForChannelAgain()
     {
@@ -888,7 +912,7 @@ public sealed class SyncService : IAsyncDisposable
 
         // With no rewording function, the last fixed status is published again; before any report
         // _status is null.
-        Publish(again is null ? _status! : again(), _saying);
+        Publish(again is null ? _status.GetValueOrDefault() : again(), _saying);
     }
 
     private void Report(string text, bool working)

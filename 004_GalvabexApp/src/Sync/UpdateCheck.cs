@@ -8,6 +8,25 @@ using Velopack.Sources;
 
 namespace Galvabex.App.Sync;
 
+/// <summary>Where the program stands against the update feed.</summary>
+public enum UpdateState
+{
+    /// <summary>Looking is switched off.</summary>
+    Off,
+
+    /// <summary>Run from a build, not an installation, so there is nothing to update.</summary>
+    NotInstalled,
+
+    /// <summary>The feed holds nothing newer.</summary>
+    UpToDate,
+
+    /// <summary>The feed holds a newer release.</summary>
+    Available,
+
+    /// <summary>The feed could not be asked.</summary>
+    Unreachable,
+}
+
 /// <summary>What the looking found.</summary>
 public readonly record struct UpdateStatus(UpdateState State, UpdateOffer? Offer = null, string? Reason = null)
 {

@@ -51,7 +51,7 @@ internal sealed class ButtonFills
 
     /// <summary>The visual states' colours for one control, with any fully transparent one replaced by a clear
     /// version of a neighbouring state's colour.</summary>
-    internal static (Color Rest, Color Over, Color Pressed) Matched(Color rest, Color over, Color pressed)
+    internal static (Color Resting, Color Over, Color Pressed) Matched(Color rest, Color over, Color pressed)
     {
         // Hover borrows from pressed first and falls back to rest, so an invisible hover keeps a
         // real state's hue.

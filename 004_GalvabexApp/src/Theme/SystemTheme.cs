@@ -3,7 +3,7 @@ using Windows.UI.ViewManagement;
 
 namespace Galvabex.App.Theme;
 
-/// <summary>Tracks the Windows light/dark preference, which <see cref="ThemeChoice.Auto"/> resolves against.</summary>
+/// <summary>Tracks the Windows light/dark preference, which <see cref="ThemeChoice.MatchWindows"/> resolves against.</summary>
 public sealed class SystemTheme : IDisposable
 {
     private bool _disposed = false;
@@ -14,7 +14,7 @@ public sealed class SystemTheme : IDisposable
     /// <summary>Raised when the Windows colour settings change.</summary>
     public event EventHandler? Changed;
 
-    /// <summary>The mode to paint, which a non-<see cref="ThemeChoice.Auto"/> choice wins over the system outright.</summary>
+    /// <summary>The mode to paint, which a non-<see cref="ThemeChoice.MatchWindows"/> choice wins over the system outright.</summary>
     public ThemeMode Resolve(ThemeChoice choice) => choice switch
     {
         ThemeChoice.Night => ThemeMode.Night,

@@ -1,0 +1,119 @@
+using Galvabex.App.Sync;
+using Galvabex.Data.Model;
+using Galvabex.Mirror;
+using Galvabex.Tests.Telegram;
+
+namespace Galvabex.Tests.App.Sync;
+
+[Collection("TelegramStandIn")]
+public sealed class MirrorControllerTests
+{
+    [Fact]
+    public async Task AFillCopiesEveryFileOfTheLibraryIntoTheFolder()
+    {
+        await using var world = new TelegramStandIn();
+        string[] sources = [world.Post("Galvabex", "beach.jpg", 3), world.Post("Galvabex", "dive.mp4", 2, 90_000), world.Post("Galvabex", "notes.pdf", 1)];
+        await using var signed = await SignedInSync.StartAsync(world);
+        using var mirror = await MirrorAsync(signed);
+        var journal = JournalOf(mirror, resuming: () => false);
+
+        var report = await mirror.FillAsync();
+
+        Assert.Equal(3, report!.Published);
+        Assert.Equal(new DownloadSummary(3, 3, 0, 0, 0), journal.Summary);
+        Assert.All(journal.Rows, row => Assert.Equal(TransferState.Done, row.State));
+        foreach (var link in await signed.Library.Media.LinkedMessagesAsync())
+        {
+            var source = sources.Single(path => link.Id.StartsWith(Path.GetFileName(path) + "_", StringComparison.Ordinal));
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes((await mirror.FileOfAsync(link.Id))!));
+        }
+        Assert.Equal(3, (await mirror.CountsAsync())[MirrorState.Mirrored]);
+    }
+
+    [Fact]
+    public async Task APausedFillHoldsWhatItHasAndCarriesOnWhenResumed()
+    {
+        await using var world = new TelegramStandIn();
+        world.Post("Galvabex", "a.jpg", 3);
+        world.Post("Galvabex", "b.jpg", 2);
+        world.Post("Galvabex", "c.jpg", 1);
+        await using var signed = await SignedInSync.StartAsync(world);
+        using var mirror = await MirrorAsync(signed);
+        var resuming = false;
+        var journal = JournalOf(mirror, () => resuming);
+        using var fill = new CancellationTokenSource();
+        // Paused as the window pauses: the journal first, then the pass's token.
+        mirror.Transferred += (_, step) =>
+        {
+            if (step.State == TransferState.Done && !resuming) { journal.Pause(); fill.Cancel(); }
+        };
+
+        Assert.Null(await mirror.FillAsync(fill.Token));
+
+        Assert.True(journal.Summary.IsPaused);
+        Assert.Equal(AutoSyncStep.Nothing, AutoSync.Decide(on: true, folder: true, channel: true, running: false, paused: journal.Summary.IsPaused));
+        Assert.Equal((3, 1), (journal.Summary.Total, journal.Summary.Done));
+        Assert.Equal((1, 2), ((await mirror.CountsAsync())[MirrorState.Mirrored], (await mirror.CountsAsync())[MirrorState.Wanted]));
+
+        resuming = true;
+        await mirror.FillAsync();
+
+        Assert.Equal(new DownloadSummary(3, 3, 0, 0, 0), journal.Summary);
+        Assert.Equal(3, (await mirror.CountsAsync())[MirrorState.Mirrored]);
+    }
+
+    [Fact]
+    public async Task AStoppedFillEndsAndTheNextOneBringsTheRest()
+    {
+        await using var world = new TelegramStandIn();
+        world.Post("Galvabex", "a.jpg", 2);
+        world.Post("Galvabex", "b.jpg", 1);
+        await using var signed = await SignedInSync.StartAsync(world);
+        using var mirror = await MirrorAsync(signed);
+        var journal = JournalOf(mirror, () => false);
+        using var fill = new CancellationTokenSource();
+        var statuses = new List<MirrorStatus>();
+        mirror.StatusChanged += (_, status) => statuses.Add(status);
+        mirror.Transferred += (_, step) =>
+        {
+            if (step.State == TransferState.Done && !fill.IsCancellationRequested) { journal.Stop(); fill.Cancel(); }
+        };
+
+        Assert.Null(await mirror.FillAsync(fill.Token));
+
+        Assert.Equal((DownloadHalt.Stopped, false, false), (journal.Summary.Halt, journal.Summary.IsBusy, journal.Summary.IsPaused));
+        Assert.Equal(new MirrorStatus(Galvabex.App.Localisation.Strings.Of(Galvabex.App.Localisation.Text.MirrorStopped), false), statuses[^1]);
+        Assert.Equal(1, (await mirror.CountsAsync())[MirrorState.Wanted]);
+
+        var report = await mirror.FillAsync();
+
+        Assert.Equal(1, report!.Published);
+        Assert.Equal(new DownloadSummary(1, 1, 0, 0, 0), journal.Summary);
+    }
+
+    private static async Task<MirrorController> MirrorAsync(SignedInSync signed)
+    {
+        var paths = AccountStorage.For(signed.World.Root, signed.Sync.AccountId!.Value);
+        var mirror = new MirrorController(signed.Library, paths.MirrorIndex, () => signed.Sync.Channel);
+        await mirror.UseAsync(Path.Combine(signed.World.Root, "Pictures"));
+        return mirror;
+    }
+
+    /// <summary>The downloads journal, fed by the controller as the window feeds it.</summary>
+    private static DownloadJournal JournalOf(MirrorController mirror, Func<bool> resuming)
+    {
+        var journal = new DownloadJournal();
+        mirror.PassBeginning += (_, pass) =>
+        {
+            if (pass.First && !resuming()) journal.Begin(pass.Wanted);
+            else journal.Continue(pass.Wanted);
+        };
+        mirror.Transferred += (_, step) => journal.Note(step);
+        mirror.Progressed += (_, bytes) => journal.Progress(bytes.Id, bytes.Downloaded);
+        mirror.StatusChanged += (_, status) =>
+        {
+            if (!status.Working) journal.Finish();
+        };
+        return journal;
+    }
+}
