@@ -32,6 +32,9 @@ internal sealed class SignedInSync : IAsyncDisposable
 
     public SyncService Sync { get; }
 
+    /// <summary>Each library opened, in the order the accounts signed in.</summary>
+    public IReadOnlyList<GalvabexDatabase> Libraries => _opened;
+
     /// <summary>The library of the account signed in last.</summary>
     public GalvabexDatabase Library => _opened[^1];
 
@@ -64,6 +67,7 @@ internal sealed class SignedInSync : IAsyncDisposable
     {
         AuthState.WaitPhoneNumber => Sync.Auth!.SendPhoneNumberAsync(TelegramStandIn.Phone),
         AuthState.WaitCode => Sync.Auth!.CheckCodeAsync(TelegramStandIn.Code),
+        AuthState.WaitRegistration => Sync.Auth!.RegisterAsync("Second", "Account"),
         _ => Task.CompletedTask,
     };
 

@@ -35,6 +35,26 @@ public sealed class SyncServiceTests
     }
 
     [Fact]
+    public async Task ARememberedChannelThatIsGoneIsForgottenAndTheStorageChannelFoundAgain()
+    {
+        await using var world = new TelegramStandIn();
+        world.Post("Galvabex", "beach.jpg", 2);
+        long chat;
+        await using (var before = await SignedInSync.StartAsync(world))
+        {
+            chat = before.Sync.ChatId!.Value;
+            await before.Library.Settings.SetInt64Async(SyncService.ChannelKey, chat + 1);
+        }
+        world.Post("Galvabex", "later.jpg", 1);
+
+        await using var after = await SignedInSync.StartAsync(world);
+
+        Assert.Equal(chat, after.Sync.ChatId);
+        Assert.Equal(chat, await after.Library.Settings.GetInt64Async(SyncService.ChannelKey));
+        Assert.Equal(2, (await after.Library.Media.LinkedMessagesAsync()).Count);
+    }
+
+    [Fact]
     public async Task AViewedFileFillsTheCacheAndClearingEmptiesIt()
     {
         await using var world = new TelegramStandIn();
@@ -55,18 +75,29 @@ public sealed class SyncServiceTests
     }
 
     [Fact]
-    public async Task SigningOutEndsTheSessionAndAsksForANumberAgain()
+    public async Task SignedOutAndInAsAnotherAccountItOpensThatAccountsOwnLibrary()
     {
         await using var world = new TelegramStandIn();
         world.Post("Galvabex", "beach.jpg");
         await using var signed = await SignedInSync.StartAsync(world);
-
+        var first = signed.Sync.AccountId;
         signed.Answering = false;
+
         Assert.Null(await signed.Sync.SignOutAsync());
 
         await EventuallyAsync(() => signed.State is AuthState.WaitPhoneNumber && signed.Sync.ChatId is null);
         Assert.False(signed.Sync.SignedIn);
-        Assert.Null(signed.Sync.ChatId);
         Assert.Null(signed.Sync.AccountId);
+
+        // A number with no account of its own registers, and finds no storage channel.
+        signed.Answering = true;
+        await signed.Sync.Auth!.SendPhoneNumberAsync("+44 7700 900456");
+        await EventuallyAsync(() => signed.Sync.AwaitingChannelChoice);
+
+        var second = signed.Sync.AccountId!.Value;
+        Assert.NotEqual(first, second);
+        Assert.Equal(AccountStorage.For(world.Root, second).Database, AccountStorage.ExistingLibraryFor(world.Root, second));
+        Assert.Equal(0, await signed.Library.Media.CountAsync());
+        Assert.Equal(1, await signed.Libraries[0].Media.CountAsync());
     }
 }
