@@ -119,7 +119,7 @@ public sealed class MirrorEngine
                     DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), cancellationToken).ConfigureAwait(false);
                 taken.Add(relative);
                 adopted++;
-                progress?.Note(new TransferStep(candidate.Id, Path.GetFileName(relative), candidate.Size, TransferState.Skipped));
+                progress?.Note(new TransferStep(candidate.Id, Path.GetFileName(relative), candidate.Size, TransferState.Done));
                 continue;
             }
 

@@ -234,8 +234,8 @@ public sealed partial class MainWindow : Window
             var file = await StorageFile.GetFileFromPathAsync(path);
             var package = new DataPackage { RequestedOperation = DataPackageOperation.Copy };
             // The item is handled as a photo if either its message kind or its type string says
-            // so; the type is compared exactly and is case-sensitive.
-            if (row.MessageKind == MessageKind.Photo || string.Equals(row.Type, "PHOTO", StringComparison.Ordinal))
+            // so; the type holds the media type's name, compared exactly.
+            if (row.MessageKind == MessageKind.Photo || string.Equals(row.Type, "Photo", StringComparison.Ordinal))
                 package.SetBitmap(RandomAccessStreamReference.CreateFromFile(file));
             else
                 package.SetStorageItems([file]);

@@ -1317,7 +1317,9 @@ public sealed class MediaViewer : Grid
     e.Handled = true;
     if (notches != 0)
     {
-      Magnify(PhotoZoom.Scaled(_zoom.Scale, notches));
+      // About the pointer, so the part of the picture under it stays there.
+      var at = e.GetCurrentPoint(_stage).Position;
+      Magnify(PhotoZoom.Scaled(_zoom.Scale, notches), at.X, at.Y);
     }
   }
 

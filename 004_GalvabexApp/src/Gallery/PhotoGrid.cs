@@ -2346,6 +2346,11 @@ public sealed class PhotoGrid : Grid
                 // settles them with a full decode.
                 Paint(index, tile, cheap: _dragging);
             }
+            // The pass that asked for these rows had none to ask previews for.
+            if (!_dragging)
+            {
+                Sharpen();
+            }
         }
         catch (Exception)
         {

@@ -23,6 +23,10 @@ internal sealed class StandInSession : IDisposable
     private static readonly JsonSerializer Serializer = JsonSerializer.Create(new() { NullValueHandling = NullValueHandling.Ignore });
     private static readonly JsonConverter[] Converters = [new Converter()];
 
+    /// <summary>Wrong codes in a row that the service takes before it makes the number wait, and the wait in seconds.</summary>
+    private const int WrongCodesAllowed = 5;
+    private const int WaitAfterWrongCodes = 90;
+
     private static readonly CountryInfo[] CountryList =
     [
         .. "United Kingdom:44,United States:1,Canada:1,Germany:49,France:33,Spain:34,Italy:39,Netherlands:31,Poland:48,Ukraine:380,Portugal:351,Ireland:353"
@@ -45,6 +49,8 @@ internal sealed class StandInSession : IDisposable
     private int _codeKind;
     private bool _chatsLoaded;
     private bool _recoveryAsked;
+    private int _wrongCodes;
+    private long _waitUntil;
     private Timer? _otherDevice;
     private int _disposed;
 
@@ -117,7 +123,7 @@ internal sealed class StandInSession : IDisposable
                     Become(new State.AuthorizationStateClosed());
                     return new Ok();
                 case LogOut:
-                    return LogOutNow();
+                    return LogOutNow(extra);
             }
             if (_state is State.AuthorizationStateWaitTdlibParameters)
             {
@@ -128,6 +134,11 @@ internal sealed class StandInSession : IDisposable
                 or SetAuthenticationEmailAddress or CheckAuthenticationEmailCode)
             {
                 return SignIn(query);
+            }
+            // The phone number step lists the countries before anybody is signed in.
+            if (query is GetCountries)
+            {
+                return new Countries { Countries_ = CountryList };
             }
             if (_state is not State.AuthorizationStateReady)
             {
@@ -224,10 +235,21 @@ internal sealed class StandInSession : IDisposable
                 return new Ok();
 
             case CheckAuthenticationCode check when _state is State.AuthorizationStateWaitCode:
+                if (Environment.TickCount64 < _waitUntil)
+                {
+                    return TooManyRequests();
+                }
                 if (check.Code != code)
                 {
-                    return Fail(400, "PHONE_CODE_INVALID");
+                    if (++_wrongCodes < WrongCodesAllowed)
+                    {
+                        return Fail(400, "PHONE_CODE_INVALID");
+                    }
+                    _wrongCodes = 0;
+                    _waitUntil = Environment.TickCount64 + WaitAfterWrongCodes * 1000L;
+                    return TooManyRequests();
                 }
+                _wrongCodes = 0;
                 Identified();
                 return new Ok();
 
@@ -344,7 +366,11 @@ internal sealed class StandInSession : IDisposable
         }
     }
 
-    private Object LogOutNow()
+    /// <summary>
+    /// Answers before it closes, as TDLib does: a client is replaced on its closed state, and an
+    /// answer after that would never be read.
+    /// </summary>
+    private Object? LogOutNow(string? extra)
     {
         Become(new State.AuthorizationStateLoggingOut());
         if (_database.Length > 0)
@@ -355,9 +381,10 @@ internal sealed class StandInSession : IDisposable
                 Directory.Delete(folder, recursive: true);
             }
         }
+        Push(new Ok(), extra);
         Become(new State.AuthorizationStateClosing());
         Become(new State.AuthorizationStateClosed());
-        return new Ok();
+        return null;
     }
 
     private void Become(State state)
@@ -436,9 +463,6 @@ internal sealed class StandInSession : IDisposable
                     IsPremium = _own && _world.Setting("premium") == "yes",
                     ProfilePhoto = _own && now.Avatar is { } avatar ? new ProfilePhoto { Small = FileOf(avatar, _files) } : null,
                 };
-
-            case GetCountries:
-                return new Countries { Countries_ = CountryList };
         }
 
         // Everything else is about one chat.
@@ -628,6 +652,9 @@ internal sealed class StandInSession : IDisposable
     private static string Mask(string email) => email[..1] + "***" + email[email.IndexOf('@')..];
 
     private static Error Fail(int code, string message) => new() { Code = code, Message = message };
+
+    /// <summary>TDLib's words for the service's flood wait: the seconds still to wait, rounded up.</summary>
+    private Error TooManyRequests() => Fail(429, $"Too Many Requests: retry after {(_waitUntil - Environment.TickCount64 + 999) / 1000}");
 
     /// <summary>An answer carries its request's tag; an update carries none.</summary>
     private void Push(Object message, string? extra = null)

@@ -12,9 +12,9 @@ public sealed class AuthMessagesTests
     public AuthMessagesTests() => Strings.Use(Language.English);
 
     [Fact]
-    public async Task A_wrong_code_and_a_wrong_password_are_told_in_words()
+    public async Task A_wrong_code_and_a_wrong_password_are_told_in_words_and_the_password_recovered_by_email()
     {
-        await using var world = new TelegramStandIn("password=hunter2");
+        await using var world = new TelegramStandIn("password=hunter2\nrecovery=ann@example.com");
         var auth = await world.StartAsync();
         await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
         await auth.SendPhoneNumberAsync(Phone);
@@ -24,9 +24,16 @@ public sealed class AuthMessagesTests
         Assert.Equal("That code is not right. Check it and type it again.", AuthMessages.Explain(code));
 
         await auth.CheckCodeAsync(Code);
-        await WaitForAsync<AuthState.WaitPassword>(auth);
+        var asked = await WaitForAsync<AuthState.WaitPassword>(auth);
         var password = await Assert.ThrowsAsync<TdlibException>(() => auth.CheckPasswordAsync("hunter3"));
         Assert.Equal("That password is not right.", AuthMessages.Explain(password));
+
+        // Forgotten: a code goes to the recovery address, and it stands in for the password.
+        Assert.True(asked.HasRecoveryEmailAddress);
+        Assert.Equal("Please enter the code from the email\na***@example.com", AuthMessages.RecoveryPrompt(asked.RecoveryEmailAddressPattern));
+        await auth.RequestPasswordRecoveryAsync();
+        await auth.RecoverPasswordAsync(Code);
+        await WaitForAsync<AuthState.Ready>(auth);
     }
 
     [Fact]
@@ -55,10 +62,26 @@ public sealed class AuthMessagesTests
     }
 
     [Fact]
-    public void A_flood_wait_is_told_with_its_time_rounded_up()
+    public async Task Too_many_wrong_codes_are_told_as_a_wait_rounded_up_that_the_right_code_sits_out_too()
     {
-        Assert.Equal("Telegram is limiting this number. Try again in 2 minutes.",
-            AuthMessages.Explain(new TdlibException("Too Many Requests: retry after 61")));
-        Assert.Equal("Telegram is limiting this number. Try again in 45 seconds.", AuthMessages.Explain(new TdlibException("FLOOD_WAIT_45")));
+        await using var world = new TelegramStandIn();
+        var auth = await world.StartAsync();
+        await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
+        await auth.SendPhoneNumberAsync(Phone);
+        await WaitForAsync<AuthState.WaitCode>(auth);
+
+        // Refused as wrong a few times in a row, then limited.
+        Task<TdlibException> WrongCodeAsync() => Assert.ThrowsAsync<TdlibException>(() => auth.CheckCodeAsync("13579"));
+        var refused = await WrongCodeAsync();
+        for (var tries = 1; refused.Code == 400 && tries < 10; tries++)
+        {
+            refused = await WrongCodeAsync();
+        }
+        Assert.Equal("Telegram is limiting this number. Try again in 2 minutes.", AuthMessages.Explain(refused));
+        Assert.Equal(429, (await Assert.ThrowsAsync<TdlibException>(() => auth.CheckCodeAsync(Code))).Code);
     }
+
+    [Fact]
+    public void A_wait_under_a_minute_is_told_in_seconds() =>
+        Assert.Equal("Telegram is limiting this number. Try again in 45 seconds.", AuthMessages.Explain(new TdlibException("FLOOD_WAIT_45")));
 }

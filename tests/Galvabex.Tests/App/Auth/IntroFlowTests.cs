@@ -25,6 +25,8 @@ public sealed class IntroFlowTests
         var asking = await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
         Assert.Equal(IntroStepKind.Start, Shown(asking, IntroRoute.Start));
         Assert.Equal(IntroStepKind.Phone, Shown(asking, IntroRoute.Phone));
+        // The phone step's country list is had before anybody is signed in.
+        Assert.NotEmpty((await auth.Client.SendAsync(new TdLib.TdApi.GetCountries())).Countries_);
 
         await auth.SendPhoneNumberAsync(PhoneFormat.Wire("+44", "7700 900123"));
         Assert.Equal(IntroStepKind.Code, Shown(await WaitForAsync<AuthState.WaitCode>(auth), IntroRoute.Phone));

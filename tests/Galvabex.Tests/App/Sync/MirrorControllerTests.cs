@@ -91,10 +91,56 @@ public sealed class MirrorControllerTests
         Assert.Equal(new DownloadSummary(1, 1, 0, 0, 0), journal.Summary);
     }
 
-    private static async Task<MirrorController> MirrorAsync(SignedInSync signed)
+    [Fact]
+    public async Task AFillOfSeveralPassesIntoAFolderThatHoldsItsFilesCountsEachOnceAsInTheFolder()
+    {
+        await using var world = new TelegramStandIn();
+        for (var i = 0; i <= MirrorEngine.PassSize; i++) world.Post("Galvabex", $"{i}.jpg", i, 10);
+        await using var signed = await SignedInSync.StartAsync(world);
+        using (var first = await MirrorAsync(signed)) await first.FillAsync();
+        // A new index on the same folder, as after a reinstall: every file is found in its place.
+        using var mirror = await MirrorAsync(signed, Path.Combine(world.Root, "again.db"));
+        var journal = JournalOf(mirror, () => false);
+
+        var report = await mirror.FillAsync();
+
+        Assert.Equal((0, 1), (report!.Published, report.Adopted));
+        Assert.Equal(new DownloadSummary(MirrorEngine.PassSize + 1, MirrorEngine.PassSize + 1, 0, 0, 0), journal.Summary);
+        Assert.All(journal.Rows, row => Assert.Equal(TransferState.Done, row.State));
+    }
+
+    [Fact]
+    public async Task DeletedFromTheChannelTheLibraryKeepsOnlyWhatTheFolderStillHolds()
+    {
+        await using var world = new TelegramStandIn();
+        string[] sources = [world.Post("Galvabex", "kept.jpg", 2), world.Post("Galvabex", "gone.jpg", 1)];
+        await using var signed = await SignedInSync.StartAsync(world);
+        using var mirror = await MirrorAsync(signed);
+        await mirror.FillAsync();
+        var ids = (await signed.Library.Media.LinkedMessagesAsync()).OrderBy(link => link.MessageId).Select(link => link.Id).ToArray();
+        // Removed from the folder first, as the window does for "everywhere": its file had already gone by hand.
+        File.Delete((await mirror.FileOfAsync(ids[1]))!);
+        Assert.Equal(new FolderRemoval(1, 1, 0), await mirror.RemoveFromFolderAsync([ids[1]]));
+
+        var report = await signed.Sync.DeleteFromChannelAsync(ids);
+        // Then the library rows, as the window settles them.
+        var fate = Galvabex.App.Gallery.DeletedRows.Split(report!.Deleted, await mirror.StatesAsync(report.Deleted));
+        await signed.Library.Media.MarkCloudGoneAsync(fate.Unlink);
+        await signed.Library.Media.DeleteAsync(fate.Drop);
+
+        Assert.Equal(ids, report.Deleted);
+        Assert.All(sources, source => Assert.False(File.Exists(source)));
+        Assert.Equal(2, await signed.Library.Deletions.CountAsync());
+        Assert.True((await signed.Library.Media.FindByIdAsync(ids[0]))!.CloudGone);
+        Assert.Null(await signed.Library.Media.FindByIdAsync(ids[1]));
+        Assert.NotNull(await mirror.FileOfAsync(ids[0]));
+        Assert.Equal(0, (await mirror.FillAsync())!.Published);
+    }
+
+    private static async Task<MirrorController> MirrorAsync(SignedInSync signed, string? index = null)
     {
         var paths = AccountStorage.For(signed.World.Root, signed.Sync.AccountId!.Value);
-        var mirror = new MirrorController(signed.Library, paths.MirrorIndex, () => signed.Sync.Channel);
+        var mirror = new MirrorController(signed.Library, index ?? paths.MirrorIndex, () => signed.Sync.Channel);
         await mirror.UseAsync(Path.Combine(signed.World.Root, "Pictures"));
         return mirror;
     }

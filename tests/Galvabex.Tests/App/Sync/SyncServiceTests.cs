@@ -85,7 +85,8 @@ public sealed class SyncServiceTests
 
         Assert.Null(await signed.Sync.SignOutAsync());
 
-        await EventuallyAsync(() => signed.State is AuthState.WaitPhoneNumber && signed.Sync.ChatId is null);
+        // The session's end clears the channel, then the account: the wait is for both.
+        await EventuallyAsync(() => signed.State is AuthState.WaitPhoneNumber && signed.Sync.ChatId is null && signed.Sync.AccountId is null);
         Assert.False(signed.Sync.SignedIn);
         Assert.Null(signed.Sync.AccountId);
 
