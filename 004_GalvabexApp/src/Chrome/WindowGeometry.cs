@@ -13,10 +13,10 @@ public readonly record struct WindowPlacement(WindowRect Bounds, bool Maximised 
 public static class WindowGeometry
 {
     /// <summary>The smallest window, at 100% scale.</summary>
-    public const int MinimumWidth = 380, MinimumHeight = 480;
+    private const int MinimumWidth = 380, MinimumHeight = 480;
 
     /// <summary>The window a first start opens, at 100% scale.</summary>
-    public const int DefaultWidth = 1200, DefaultHeight = 800;
+    private const int DefaultWidth = 1200, DefaultHeight = 800;
 
     /// <summary>
     /// The placement the settings hold, or null when any of the rectangle's four values is missing,

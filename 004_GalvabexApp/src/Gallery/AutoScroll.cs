@@ -7,10 +7,10 @@ namespace Galvabex.App.Gallery;
 public static class AutoScroll
 {
     /// <summary>How far the pointer may wander from the press before anything moves.</summary>
-    public const double Still = 16;
+    private const double Still = 16;
 
     /// <summary>Pixels a second for every pixel past <see cref="Still"/>.</summary>
-    public const double Pace = 6;
+    private const double Pace = 6;
 
     /// <summary>How far to scroll for the time since the last frame: signed as the pointer's distance from the press.</summary>
     public static double StepFor(double distance, TimeSpan elapsed)

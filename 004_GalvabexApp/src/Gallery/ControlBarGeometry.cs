@@ -7,10 +7,10 @@ namespace Galvabex.App.Gallery;
 public static class ControlBarGeometry
 {
     /// <summary>The widest the panel grows on a large frame.</summary>
-    public const double Widest = 720;
+    private const double Widest = 720;
 
     /// <summary>The room kept clear either side of the panel.</summary>
-    public const double Side = 24;
+    private const double Side = 24;
 
     /// <summary>The panel's width: the frame less its sides, never wider than <see cref="Widest"/>.</summary>
     public static double PanelWidth(double available)

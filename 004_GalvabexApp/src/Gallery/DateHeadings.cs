@@ -30,6 +30,6 @@ public static class DateHeadings
         var culture = Strings.Culture;
         // Without the day, Russian and Ukrainian take the month in the nominative.
         var text = day.ToString("MMMM yyyy", culture);
-        return text.Length == 0 ? text : char.ToUpper(text[0], culture) + text[1..];
+        return char.ToUpper(text[0], culture) + text[1..];
     }
 }

@@ -4,6 +4,7 @@ using global::Windows.Media.Playback;
 using global::Windows.System;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
+using DispatcherQueuePriority = Microsoft.UI.Dispatching.DispatcherQueuePriority;
 using Microsoft.UI.Input;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
@@ -565,7 +566,7 @@ public sealed class MediaViewer : Grid
     // At low priority the retry runs after the press has finished moving focus. It is skipped when
     // the viewer has closed or already holds the keyboard in the meantime.
     DispatcherQueue.TryEnqueue(
-      Microsoft.UI.Dispatching.DispatcherQueuePriority.Low,
+      DispatcherQueuePriority.Low,
       () =>
       {
         if (IsOpen && !HasKeyboard())

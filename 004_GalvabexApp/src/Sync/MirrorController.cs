@@ -266,7 +266,7 @@ public sealed class MirrorController : IDisposable
 
         MirrorEntry? entry = await _index.Entries.FindByIdAsync(id, cancellationToken).ConfigureAwait(false);
 
-        // Only Present entries with a non-empty relative path can map to a file; every other state
+        // Only Mirrored entries with a non-empty relative path can map to a file; every other state
         // returns null.
         if (entry is not { State: MirrorState.Mirrored, RelativePath.Length: > 0 })
         {

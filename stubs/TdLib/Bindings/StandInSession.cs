@@ -634,7 +634,7 @@ internal sealed class StandInSession : IDisposable
             {
                 Path = downloaded > 0 ? local!.FullName : "",
                 DownloadedSize = downloaded,
-                IsDownloadingCompleted = downloaded == post.Size && local!.Exists,
+                IsDownloadingCompleted = local is { Exists: true } && downloaded == post.Size,
             },
         };
     }
