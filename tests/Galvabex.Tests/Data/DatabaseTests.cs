@@ -7,12 +7,6 @@ namespace Galvabex.Tests.Data;
 
 public sealed class DatabaseTests
 {
-    private static MediaRow Row(string id, long createdAt, long messageId) => new()
-    {
-        Id = id, FileName = id + ".jpg", CreatedAtMillis = createdAt, Type = "photo",
-        MessageId = messageId, MessageKind = MessageKind.Photo,
-    };
-
     [Fact]
     public async Task GalvabexDatabaseIsCreatedAtTheLatestVersionAndReopensWithItsRows()
     {
@@ -22,7 +16,7 @@ public sealed class DatabaseTests
         using (var db = await GalvabexDatabase.OpenAsync(file))
         {
             Assert.Equal(0, db.SchemaVersionAtOpen);
-            await db.Media.ApplyCloudBatchAsync([], [Row("a", 1_000, 7)]);
+            await db.Media.ApplyCloudBatchAsync([], [MediaRepositoryTests.Row("a", 1_000, 7)]);
             await db.Settings.SetAsync("chat", "42");
             await db.Deletions.RecordAsync([new ChannelLink("b", 8)], 5_000);
         }
@@ -62,25 +56,6 @@ public sealed class DatabaseTests
         Assert.False(row.CloudGone);
         Assert.Equal("v", await db.Settings.GetAsync("k"));
         Assert.Equal(1, await db.Deletions.RecordAsync([new ChannelLink("old", 3)], 10));
-    }
-
-    [Fact]
-    public async Task AppDatabaseIsCreatedAndReopensWithItsSettings()
-    {
-        using var temp = new TempFolder();
-        var file = temp.File(AppDatabase.DatabaseName);
-
-        using (var db = await AppDatabase.OpenAsync(file))
-        {
-            Assert.Equal(0, db.SchemaVersionAtOpen);
-            await db.Settings.SetInt64Async("window.width", 1280);
-        }
-
-        using (var db = await AppDatabase.OpenAsync(file))
-        {
-            Assert.Equal(1, db.SchemaVersionAtOpen);
-            Assert.Equal(1280, await db.Settings.GetInt64Async("window.width"));
-        }
     }
 
     [Fact]

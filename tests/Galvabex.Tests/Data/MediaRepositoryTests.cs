@@ -5,7 +5,8 @@ namespace Galvabex.Tests.Data;
 
 public sealed class MediaRepositoryTests
 {
-    private static MediaRow Row(string id, long createdAt, long messageId, MessageKind kind = MessageKind.Photo, long? size = null) => new()
+    /// <summary>A catalogue row as the channel reader records one; other tests build theirs here too.</summary>
+    internal static MediaRow Row(string id, long createdAt, long messageId, MessageKind kind = MessageKind.Photo, long? size = null) => new()
     {
         Id = id, FileName = id + ".bin", CreatedAtMillis = createdAt, Type = kind.ToString().ToLowerInvariant(),
         MessageId = messageId, MessageKind = kind, Size = size, RemoteFileId = messageId * 10,

@@ -71,11 +71,8 @@ public sealed class MirrorEngineTests
             var bytes = new byte[length];
             Random.Shared.NextBytes(bytes);
             if (onChannel) await File.WriteAllBytesAsync(Path.Combine(Channel, messageId + ".bin"), bytes);
-            await Catalogue.Media.ApplyCloudBatchAsync([], [new MediaRow
-            {
-                Id = name + "_" + createdAt, FileName = name, CreatedAtMillis = createdAt, CaptionDate = captionDate,
-                Size = length, Type = "photo", MessageId = messageId, MessageKind = MessageKind.Photo,
-            }]);
+            await Catalogue.Media.ApplyCloudBatchAsync([], [MediaRepositoryTests.Row(name + "_" + createdAt, createdAt, messageId, size: length)
+                with { FileName = name, CaptionDate = captionDate }]);
             return bytes;
         }
 
@@ -136,6 +133,7 @@ public sealed class MirrorEngineTests
             new MirrorEntry { Id = "b.jpg_1700000000001", State = MirrorState.Wanted, FirstWantedMillis = LongAgo },
         ]);
         await world.PassAsync();
+        // The next pass's snapshot must fall after the moment this one saw the files present.
         await Task.Delay(20);
         Directory.CreateDirectory(world.At("kept"));
         File.Move(world.At("2024-05", "a.jpg"), world.At("kept", "renamed.jpg"));

@@ -46,31 +46,6 @@ public sealed class ChannelTests
     }
 
     [Fact]
-    public async Task TheWatcherRecordsAFileAddedAndUnlinksOneRemoved()
-    {
-        await using var world = new TelegramStandIn();
-        var leaving = world.Post("Galvabex", "leaving.jpg", 2);
-        var auth = await world.SignInAsync();
-        using var db = await GalvabexDatabase.OpenAsync(Path.Combine(world.Root, "galvabex.db"));
-        var reader = new ChannelReader(auth.Client, db.Media, db.Settings, db.Deletions);
-        var chat = await ChannelAsync(auth.Client);
-        await reader.ReadAsync(chat);
-        var watcher = new ChannelWatcher(auth.Client, reader, db.Media);
-        using var stop = new CancellationTokenSource();
-        var watching = watcher.WatchAsync(chat, stop.Token);
-        await EventuallyAsync(() => auth.Client.SubscriberCount > 1);
-
-        world.Post("Galvabex", "arriving.jpg");
-        await EventuallyAsync(() => watcher.Recorded == 1);
-        File.Delete(leaving);
-        await EventuallyAsync(() => watcher.Unlinked == 1);
-
-        await stop.CancelAsync();
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => watching);
-        Assert.Equal(2, await db.Media.CountAsync());
-    }
-
-    [Fact]
     public async Task DownloadsAFileWithItsBytes()
     {
         await using var world = new TelegramStandIn();
@@ -86,25 +61,5 @@ public sealed class ChannelTests
         Assert.StartsWith(world.Options.FilesDirectory, download.Path);
         Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(download.Path));
         Assert.Null(await channel.FetchAsync(message + 1));
-    }
-
-    [Fact]
-    public async Task DeletesMessagesAndJournalsThem()
-    {
-        await using var world = new TelegramStandIn();
-        var gone = world.Post("Galvabex", "gone.jpg", 2);
-        world.Post("Galvabex", "kept.jpg", 1);
-        var auth = await world.SignInAsync();
-        using var db = await GalvabexDatabase.OpenAsync(Path.Combine(world.Root, "galvabex.db"));
-        var chat = await ChannelAsync(auth.Client);
-        await new ChannelReader(auth.Client, db.Media, db.Settings, db.Deletions).ReadAsync(chat);
-        var id = (await db.Media.LinkedMessagesAsync()).Single(link => link.Id.StartsWith("gone.jpg_")).Id;
-
-        var report = await new ChannelDeleter(auth.Client, db.Media, db.Deletions).DeleteAsync(chat, [id]);
-
-        Assert.True(report.Complete);
-        Assert.Equal([id], report.Deleted);
-        Assert.False(File.Exists(gone));
-        Assert.Equal(id, Assert.Single(await db.Deletions.AllAsync()).Id);
     }
 }

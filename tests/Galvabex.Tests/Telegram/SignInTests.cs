@@ -7,7 +7,7 @@ namespace Galvabex.Tests.Telegram;
 public sealed class SignInTests
 {
     [Fact]
-    public async Task SignsInByPhoneAndCodeAndStaysSignedInAfterARestart()
+    public async Task SignsInByPhoneAndCodeStaysSignedInAfterARestartAndLogsOutBackToThePhoneNumberStep()
     {
         await using var world = new TelegramStandIn();
         var auth = await world.StartAsync();
@@ -22,64 +22,9 @@ public sealed class SignInTests
 
         var again = await world.StartAsync();
         await WaitForAsync<AuthState.Ready>(again);
-    }
-
-    [Fact]
-    public async Task SignsInWithThePasswordAfterTheCodeRefusingAWrongOne()
-    {
-        await using var world = new TelegramStandIn("password=hunter2\nhint=the dog");
-        var auth = await world.StartAsync();
-        await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
-        await auth.SendPhoneNumberAsync(Phone);
-        await WaitForAsync<AuthState.WaitCode>(auth);
-        await auth.CheckCodeAsync(Code);
-
-        var asked = await WaitForAsync<AuthState.WaitPassword>(auth);
-        Assert.Equal("the dog", asked.PasswordHint);
-        var wrong = await Assert.ThrowsAsync<TdlibException>(() => auth.CheckPasswordAsync("hunter3"));
-        Assert.Equal((400, "PASSWORD_HASH_INVALID"), (wrong.Code, wrong.ErrorMessage));
-        await auth.CheckPasswordAsync("hunter2");
-        await WaitForAsync<AuthState.Ready>(auth);
-    }
-
-    [Fact]
-    public async Task SignsInByQrCodeOnceAnotherDeviceConfirms()
-    {
-        await using var world = new TelegramStandIn();
-        var auth = await world.StartAsync();
-        await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
-
-        await auth.RequestQrCodeAsync();
-        var qr = await WaitForAsync<AuthState.WaitOtherDeviceConfirmation>(auth);
-        Assert.StartsWith("tg://login?token=", qr.Link);
-        await WaitForAsync<AuthState.Ready>(auth);
-    }
-
-    [Fact]
-    public async Task RefusesAWrongCodeAndTakesTheRightOne()
-    {
-        await using var world = new TelegramStandIn();
-        var auth = await world.StartAsync();
-        await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
-        await auth.SendPhoneNumberAsync(Phone);
-        await WaitForAsync<AuthState.WaitCode>(auth);
-
-        var wrong = await Assert.ThrowsAsync<TdlibException>(() => auth.CheckCodeAsync("13579"));
-        Assert.Equal((400, "PHONE_CODE_INVALID"), (wrong.Code, wrong.ErrorMessage));
-        Assert.IsType<AuthState.WaitCode>(auth.State);
-        await auth.CheckCodeAsync(Code);
-        await WaitForAsync<AuthState.Ready>(auth);
-    }
-
-    [Fact]
-    public async Task LogsOutBackToThePhoneNumberStep()
-    {
-        await using var world = new TelegramStandIn();
-        var auth = await world.SignInAsync();
-
-        await auth.LogOutAsync();
-        await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
-        await auth.DisposeAsync();
+        await again.LogOutAsync();
+        await WaitForAsync<AuthState.WaitPhoneNumber>(again);
+        await again.DisposeAsync();
 
         // The session is gone from the database folder: a restart asks again.
         await WaitForAsync<AuthState.WaitPhoneNumber>(await world.StartAsync());

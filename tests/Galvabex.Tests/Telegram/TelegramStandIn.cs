@@ -1,4 +1,5 @@
 using Galvabex.Telegram;
+using Galvabex.Tests.Data;
 
 namespace Galvabex.Tests.Telegram;
 
@@ -11,12 +12,15 @@ internal sealed class TelegramStandIn : IAsyncDisposable
     public const string Phone = "+44 7700 900123";
     public const string Code = "24680";
 
+    /// <summary>How long a wait on the stand-in may take before the test fails; generous for a loaded machine.</summary>
+    public static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
+
     private readonly List<TelegramAuth> _auths = [];
+    private readonly TempFolder _root = new();
 
     /// <param name="settings">More lines of the world's account.txt, e.g. "password=...".</param>
     public TelegramStandIn(string settings = "")
     {
-        Root = Directory.CreateTempSubdirectory("galvabex-telegram-").FullName;
         World = Directory.CreateDirectory(Path.Combine(Root, "world")).FullName;
         File.WriteAllText(Path.Combine(World, "account.txt"), $"phone={Phone}\ncode={Code}\nqr=0.1\n{settings}");
         Environment.SetEnvironmentVariable("GALVABEX_TELEGRAM_STANDIN", World);
@@ -26,7 +30,7 @@ internal sealed class TelegramStandIn : IAsyncDisposable
         ThreadPool.SetMinThreads(Math.Max(Environment.ProcessorCount, 16), Math.Max(Environment.ProcessorCount, 16));
     }
 
-    public string Root { get; }
+    public string Root => _root.Path;
 
     public string World { get; }
 
@@ -60,13 +64,21 @@ internal sealed class TelegramStandIn : IAsyncDisposable
     public async Task<TelegramAuth> SignInAsync()
     {
         var auth = await StartAsync();
-        await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
-        await auth.SendPhoneNumberAsync(Phone);
-        await WaitForAsync<AuthState.WaitCode>(auth);
-        await auth.CheckCodeAsync(Code);
-        await WaitForAsync<AuthState.Ready>(auth);
+        using (auth.Observe(state => _ = AnswerAsync(auth, state)))
+        {
+            await WaitForAsync<AuthState.Ready>(auth);
+        }
         return auth;
     }
+
+    /// <summary>Answers a sign-in step as the sign-in page does: the number, the code, a name for a new account.</summary>
+    public static Task AnswerAsync(TelegramAuth auth, AuthState state) => state switch
+    {
+        AuthState.WaitPhoneNumber => auth.SendPhoneNumberAsync(Phone),
+        AuthState.WaitCode => auth.CheckCodeAsync(Code),
+        AuthState.WaitRegistration => auth.RegisterAsync("Second", "Account"),
+        _ => Task.CompletedTask,
+    };
 
     /// <summary>The first state of kind <typeparamref name="T"/>, the current one included; a failure state fails the wait.</summary>
     public static async Task<T> WaitForAsync<T>(TelegramAuth auth) where T : AuthState
@@ -78,14 +90,14 @@ internal sealed class TelegramStandIn : IAsyncDisposable
                    else if (state is AuthState.Failed failed) seen.TrySetException(new InvalidOperationException(failed.Message));
                }))
         {
-            return await seen.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            return await seen.Task.WaitAsync(Patience);
         }
     }
 
-    /// <summary>Waits until <paramref name="done"/> holds, for at most ten seconds.</summary>
+    /// <summary>Waits until <paramref name="done"/> holds, for at most <see cref="Patience"/>.</summary>
     public static async Task EventuallyAsync(Func<bool> done)
     {
-        for (var deadline = DateTime.UtcNow.AddSeconds(10); !done(); await Task.Delay(20))
+        for (var deadline = DateTime.UtcNow + Patience; !done(); await Task.Delay(20))
         {
             if (DateTime.UtcNow > deadline) throw new TimeoutException("The stand-in did not get there in time.");
         }
@@ -102,6 +114,6 @@ internal sealed class TelegramStandIn : IAsyncDisposable
             await auth.DisposeAsync();
         }
         Environment.SetEnvironmentVariable("GALVABEX_TELEGRAM_STANDIN", null);
-        Directory.Delete(Root, recursive: true);
+        _root.Dispose();
     }
 }

@@ -14,18 +14,22 @@ public sealed class AuthMessagesTests
     [Fact]
     public async Task A_wrong_code_and_a_wrong_password_are_told_in_words_and_the_password_recovered_by_email()
     {
-        await using var world = new TelegramStandIn("password=hunter2\nrecovery=ann@example.com");
+        await using var world = new TelegramStandIn("password=hunter2\nhint=the dog\nrecovery=ann@example.com");
         var auth = await world.StartAsync();
         await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
         await auth.SendPhoneNumberAsync(Phone);
         await WaitForAsync<AuthState.WaitCode>(auth);
 
         var code = await Assert.ThrowsAsync<TdlibException>(() => auth.CheckCodeAsync("13579"));
+        Assert.Equal((400, "PHONE_CODE_INVALID"), (code.Code, code.ErrorMessage));
         Assert.Equal("That code is not right. Check it and type it again.", AuthMessages.Explain(code));
+        Assert.IsType<AuthState.WaitCode>(auth.State);
 
         await auth.CheckCodeAsync(Code);
         var asked = await WaitForAsync<AuthState.WaitPassword>(auth);
+        Assert.Equal("the dog", asked.PasswordHint);
         var password = await Assert.ThrowsAsync<TdlibException>(() => auth.CheckPasswordAsync("hunter3"));
+        Assert.Equal((400, "PASSWORD_HASH_INVALID"), (password.Code, password.ErrorMessage));
         Assert.Equal("That password is not right.", AuthMessages.Explain(password));
 
         // Forgotten: a code goes to the recovery address, and it stands in for the password.
@@ -80,8 +84,4 @@ public sealed class AuthMessagesTests
         Assert.Equal("Telegram is limiting this number. Try again in 2 minutes.", AuthMessages.Explain(refused));
         Assert.Equal(429, (await Assert.ThrowsAsync<TdlibException>(() => auth.CheckCodeAsync(Code))).Code);
     }
-
-    [Fact]
-    public void A_wait_under_a_minute_is_told_in_seconds() =>
-        Assert.Equal("Telegram is limiting this number. Try again in 45 seconds.", AuthMessages.Explain(new TdlibException("FLOOD_WAIT_45")));
 }

@@ -6,18 +6,11 @@ namespace Galvabex.Tests.App.Auth;
 public class FloodWaitTests
 {
     [Fact]
-    public void The_wait_is_read_from_either_way_telegram_writes_it()
+    public void The_wait_is_read_in_digits_from_any_error_that_carries_it()
     {
-        Assert.Equal(73, FloodWait.SecondsOf(new TdlibException("Too Many Requests: retry after 73")));
-        Assert.Equal(420, FloodWait.SecondsOf(new TdlibException("FLOOD_WAIT_420")));
-        // Any exception that carries it, not only TDLib's.
+        // TDLib's other way, "retry after", comes from the stand-in in AuthMessagesTests.
+        Assert.Equal("Telegram is limiting this number. Try again in 45 seconds.", AuthMessages.Explain(new TdlibException("FLOOD_WAIT_45")));
         Assert.Equal(5, FloodWait.SecondsOf(new InvalidOperationException("retry after 5")));
-    }
-
-    [Fact]
-    public void An_error_that_is_no_flood_wait_has_no_wait()
-    {
-        Assert.Null(FloodWait.SecondsOf(new TdlibException("PHONE_CODE_INVALID")));
         Assert.Null(FloodWait.SecondsOf(new TdlibException("Too Many Requests: retry after soon")));
         Assert.Null(FloodWait.SecondsOf(null));
     }

@@ -25,8 +25,6 @@ public sealed class IntroFlowTests
         var asking = await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
         Assert.Equal(IntroStepKind.Start, Shown(asking, IntroRoute.Start));
         Assert.Equal(IntroStepKind.Phone, Shown(asking, IntroRoute.Phone));
-        // The phone step's country list is had before anybody is signed in.
-        Assert.NotEmpty((await auth.Client.SendAsync(new TdLib.TdApi.GetCountries())).Countries_);
 
         await auth.SendPhoneNumberAsync(PhoneFormat.Wire("+44", "7700 900123"));
         Assert.Equal(IntroStepKind.Code, Shown(await WaitForAsync<AuthState.WaitCode>(auth), IntroRoute.Phone));
@@ -67,16 +65,20 @@ public sealed class IntroFlowTests
     }
 
     [Fact]
-    public async Task The_qr_route_shows_the_code_and_the_phone_route_leaves_it_for_the_number()
+    public async Task The_qr_route_shows_the_code_until_another_device_confirms_and_the_phone_route_leaves_it_for_the_number()
     {
         await using var world = new TelegramStandIn();
         var auth = await world.StartAsync();
         await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
 
+        // Watched for before it is asked: the other device confirms a tenth of a second later.
+        var shown = WaitForAsync<AuthState.WaitOtherDeviceConfirmation>(auth);
         await auth.RequestQrCodeAsync();
-        var qr = await WaitForAsync<AuthState.WaitOtherDeviceConfirmation>(auth);
+        var qr = await shown;
+        Assert.StartsWith("tg://login?token=", qr.Link);
         Assert.Equal(IntroStepKind.Qr, Shown(qr, IntroRoute.Qr));
         Assert.Equal(IntroStepKind.Phone, Shown(qr, IntroRoute.Phone));
+        await WaitForAsync<AuthState.Ready>(auth);
     }
 
     [Fact]

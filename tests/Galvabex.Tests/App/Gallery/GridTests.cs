@@ -2,6 +2,7 @@ using Galvabex.App.Gallery;
 using Galvabex.App.Sync;
 using Galvabex.Data.Model;
 using Galvabex.Tests.Data;
+using static Galvabex.Tests.Data.MediaRepositoryTests;
 
 namespace Galvabex.Tests.App.Gallery;
 
@@ -85,21 +86,16 @@ public sealed class GridTests
         using var temp = new TempFolder();
         var paths = AccountStorage.For(temp.Path, 42);
         var database = await Library.OpenDatabaseAsync(paths.Database);
-        await database.Media.ApplyCloudBatchAsync([], [Row("a", At(Newest, 10)), Row("b", At(Middle, 10))]);
+        await database.Media.ApplyCloudBatchAsync([], [Row("a", At(Newest, 10), 1), Row("b", At(Middle, 10), 2)]);
 
         using var library = await Library.AdoptAsync(database);
         Assert.Equal((2, 2), (library.Count, library.Days.Days));
         Assert.Equal(["a", "b"], library.Spine.Id);
 
-        await database.Media.ApplyCloudBatchAsync([], [Row("c", At(Newest, 12))]);
+        await database.Media.ApplyCloudBatchAsync([], [Row("c", At(Newest, 12), 3)]);
         await library.RefreshAsync();
         Assert.Equal(["c", "a", "b"], library.Spine.Id);
         Assert.Equal(2, library.Days.CountOn(0));
         Assert.Equal(["c", "a"], (await library.WindowAsync(0, 2)).Select(r => r.Id));
     }
-
-    private static MediaRow Row(string id, long createdAt) => new()
-    {
-        Id = id, FileName = id + ".jpg", CreatedAtMillis = createdAt, Type = "Photo", MessageId = createdAt, MessageKind = MessageKind.Photo,
-    };
 }

@@ -10,27 +10,21 @@ public class ChromeTests
     private static string NewRoot() => Path.Combine(Path.GetTempPath(), "galvabex-main-" + Guid.NewGuid().ToString("N"));
 
     [Fact]
-    public async Task A_second_claim_on_the_same_root_is_refused_and_its_knock_reaches_the_first()
+    public async Task A_second_claim_on_a_held_root_is_refused_and_knocks_on_the_first_and_a_root_given_up_is_free_again()
     {
         string root = NewRoot();
-        using SingleInstance first = SingleInstance.Claim(root, knock: true)!;
+        using SingleInstance? first = SingleInstance.Claim(root, knock: true);
         Assert.NotNull(first);
         var knocked = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         first.OnKnock(() => knocked.TrySetResult());
 
         Assert.Null(SingleInstance.Claim(root + Path.DirectorySeparatorChar, knock: true));
 
-        Assert.Same(knocked.Task, await Task.WhenAny(knocked.Task, Task.Delay(TimeSpan.FromSeconds(10))));
+        await knocked.Task.WaitAsync(TimeSpan.FromSeconds(30));
         using SingleInstance? other = SingleInstance.Claim(NewRoot(), knock: true);
         Assert.NotNull(other);
-    }
 
-    [Fact]
-    public void A_claim_given_up_frees_its_root()
-    {
-        string root = NewRoot();
-        SingleInstance.Claim(root, knock: false)!.Dispose();
-
+        first.Dispose();
         using SingleInstance? again = SingleInstance.Claim(root, knock: false);
         Assert.NotNull(again);
     }

@@ -31,7 +31,7 @@ public sealed class MirrorControllerTests
     }
 
     [Fact]
-    public async Task APausedFillHoldsWhatItHasAndCarriesOnWhenResumed()
+    public async Task APausedFillCarriesOnWhenResumedAndAStoppedOneLeavesTheRestToTheNext()
     {
         await using var world = new TelegramStandIn();
         world.Post("Galvabex", "a.jpg", 3);
@@ -41,14 +41,23 @@ public sealed class MirrorControllerTests
         using var mirror = await MirrorAsync(signed);
         var resuming = false;
         var journal = JournalOf(mirror, () => resuming);
-        using var fill = new CancellationTokenSource();
-        // Paused as the window pauses: the journal first, then the pass's token.
-        mirror.Transferred += (_, step) =>
-        {
-            if (step.State == TransferState.Done && !resuming) { journal.Pause(); fill.Cancel(); }
-        };
+        var statuses = new List<MirrorStatus>();
+        mirror.StatusChanged += (_, status) => statuses.Add(status);
 
-        Assert.Null(await mirror.FillAsync(fill.Token));
+        // Halted after its first file as the window halts it: the journal first, then the pass's token.
+        async Task<MirrorPassReport?> HaltedAfterOneAsync(Action halt)
+        {
+            using var fill = new CancellationTokenSource();
+            void Once(object? sender, TransferStep step)
+            {
+                if (step.State == TransferState.Done && !fill.IsCancellationRequested) { halt(); fill.Cancel(); }
+            }
+            mirror.Transferred += Once;
+            try { return await mirror.FillAsync(fill.Token); }
+            finally { mirror.Transferred -= Once; }
+        }
+
+        Assert.Null(await HaltedAfterOneAsync(journal.Pause));
 
         Assert.True(journal.Summary.IsPaused);
         Assert.Equal(AutoSyncStep.Nothing, AutoSync.Decide(on: true, folder: true, channel: true, running: false, paused: journal.Summary.IsPaused));
@@ -56,39 +65,19 @@ public sealed class MirrorControllerTests
         Assert.Equal((1, 2), ((await mirror.CountsAsync())[MirrorState.Mirrored], (await mirror.CountsAsync())[MirrorState.Wanted]));
 
         resuming = true;
-        await mirror.FillAsync();
-
-        Assert.Equal(new DownloadSummary(3, 3, 0, 0, 0), journal.Summary);
-        Assert.Equal(3, (await mirror.CountsAsync())[MirrorState.Mirrored]);
-    }
-
-    [Fact]
-    public async Task AStoppedFillEndsAndTheNextOneBringsTheRest()
-    {
-        await using var world = new TelegramStandIn();
-        world.Post("Galvabex", "a.jpg", 2);
-        world.Post("Galvabex", "b.jpg", 1);
-        await using var signed = await SignedInSync.StartAsync(world);
-        using var mirror = await MirrorAsync(signed);
-        var journal = JournalOf(mirror, () => false);
-        using var fill = new CancellationTokenSource();
-        var statuses = new List<MirrorStatus>();
-        mirror.StatusChanged += (_, status) => statuses.Add(status);
-        mirror.Transferred += (_, step) =>
-        {
-            if (step.State == TransferState.Done && !fill.IsCancellationRequested) { journal.Stop(); fill.Cancel(); }
-        };
-
-        Assert.Null(await mirror.FillAsync(fill.Token));
+        Assert.Null(await HaltedAfterOneAsync(journal.Stop));
 
         Assert.Equal((DownloadHalt.Stopped, false, false), (journal.Summary.Halt, journal.Summary.IsBusy, journal.Summary.IsPaused));
+        Assert.Equal((3, 2), (journal.Summary.Total, journal.Summary.Done));
         Assert.Equal(new MirrorStatus(Galvabex.App.Localisation.Strings.Of(Galvabex.App.Localisation.Text.MirrorStopped), false), statuses[^1]);
         Assert.Equal(1, (await mirror.CountsAsync())[MirrorState.Wanted]);
 
+        resuming = false;
         var report = await mirror.FillAsync();
 
         Assert.Equal(1, report!.Published);
         Assert.Equal(new DownloadSummary(1, 1, 0, 0, 0), journal.Summary);
+        Assert.Equal(3, (await mirror.CountsAsync())[MirrorState.Mirrored]);
     }
 
     [Fact]
@@ -128,6 +117,7 @@ public sealed class MirrorControllerTests
         await signed.Library.Media.MarkCloudGoneAsync(fate.Unlink);
         await signed.Library.Media.DeleteAsync(fate.Drop);
 
+        Assert.True(report.Complete);
         Assert.Equal(ids, report.Deleted);
         Assert.All(sources, source => Assert.False(File.Exists(source)));
         Assert.Equal(2, await signed.Library.Deletions.CountAsync());

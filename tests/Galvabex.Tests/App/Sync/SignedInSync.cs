@@ -23,7 +23,7 @@ internal sealed class SignedInSync : IAsyncDisposable
         Sync.AuthStateChanged += (_, state) =>
         {
             State = state;
-            if (Answering) _ = AnswerAsync(state);
+            if (Answering) _ = TelegramStandIn.AnswerAsync(Sync.Auth!, state);
         };
         Sync.LibraryChanged += (_, _) => Interlocked.Increment(ref _changes);
     }
@@ -46,12 +46,15 @@ internal sealed class SignedInSync : IAsyncDisposable
     /// <summary>Whether a sign-in step is answered; when not, the sign-in waits where it is.</summary>
     public bool Answering { get; set; } = true;
 
-    /// <summary>Starts the sync, signs in, and returns once the channel's first read has changed the library.</summary>
+    /// <summary>
+    /// Starts the sync, signs in, and returns once the channel's first read has changed the library
+    /// and the watcher listens beside the sign-in (a file posted before would go unseen).
+    /// </summary>
     public static async Task<SignedInSync> StartAsync(TelegramStandIn world)
     {
         var signed = new SignedInSync(world);
         _ = signed.Sync.StartAsync();
-        await TelegramStandIn.EventuallyAsync(() => signed.Changes > 0);
+        await TelegramStandIn.EventuallyAsync(() => signed.Changes > 0 && signed.Sync.Auth?.Client.SubscriberCount > 1);
         return signed;
     }
 
@@ -62,14 +65,6 @@ internal sealed class SignedInSync : IAsyncDisposable
         _opened.Add(database);
         return new AccountLibrary(database, paths.Previews);
     }
-
-    private Task AnswerAsync(AuthState state) => state switch
-    {
-        AuthState.WaitPhoneNumber => Sync.Auth!.SendPhoneNumberAsync(TelegramStandIn.Phone),
-        AuthState.WaitCode => Sync.Auth!.CheckCodeAsync(TelegramStandIn.Code),
-        AuthState.WaitRegistration => Sync.Auth!.RegisterAsync("Second", "Account"),
-        _ => Task.CompletedTask,
-    };
 
     public async ValueTask DisposeAsync()
     {

@@ -1,14 +1,11 @@
 using Galvabex.App.Sync;
 using Galvabex.Data;
+using Galvabex.Tests.Data;
 
 namespace Galvabex.Tests.App.Sync;
 
-public sealed class SyncRulesTests : IDisposable
+public sealed class SyncRulesTests
 {
-    private readonly string _root = Directory.CreateTempSubdirectory("galvabex-sync-").FullName;
-
-    public void Dispose() => Directory.Delete(_root, recursive: true);
-
     [Fact]
     public void AutoSyncStartsWaitsOrDoesNothing()
     {
@@ -22,34 +19,36 @@ public sealed class SyncRulesTests : IDisposable
     [Fact]
     public async Task ALegacyLibraryGoesToTheFirstAccountAndASecondAccountGetsItsOwn()
     {
+        using var temp = new TempFolder();
         // A library from before accounts had folders, with a setting in it.
-        using (var legacy = await GalvabexDatabase.OpenAsync(AccountStorage.Legacy(_root).Database))
+        using (var legacy = await GalvabexDatabase.OpenAsync(AccountStorage.Legacy(temp.Path).Database))
             await legacy.Settings.SetAsync(SyncService.ChannelKey, "-100");
 
-        var moved = await AccountStorage.MigrateAsync(_root, 111);
+        var moved = await AccountStorage.MigrateAsync(temp.Path, 111);
         Assert.True(AccountStorage.MayOpenAccount(moved));
         Assert.Equal(new LegacyMove("111", false, false, true, true), moved);
-        Assert.Equal(AccountStorage.For(_root, 111).Database, AccountStorage.ExistingLibraryFor(_root, 111));
+        Assert.Equal(AccountStorage.For(temp.Path, 111).Database, AccountStorage.ExistingLibraryFor(temp.Path, 111));
 
         // The second account moves nothing and opens a library of its own, not the first one's.
-        var second = await AccountStorage.MigrateAsync(_root, 222);
+        var second = await AccountStorage.MigrateAsync(temp.Path, 222);
         Assert.Null(second);
         Assert.True(AccountStorage.MayOpenAccount(second));
         Assert.True(AccountStorage.MustSwitch(111, 222));
-        var paths = AccountStorage.For(_root, 222);
-        Assert.Null(AccountStorage.ExistingLibraryFor(_root, 222));
+        var paths = AccountStorage.For(temp.Path, 222);
+        Assert.Null(AccountStorage.ExistingLibraryFor(temp.Path, 222));
         using (var own = await GalvabexDatabase.OpenAsync(paths.Database))
             Assert.Null(await own.Settings.GetAsync(SyncService.ChannelKey));
-        using (var first = await GalvabexDatabase.OpenAsync(AccountStorage.For(_root, 111).Database))
+        using (var first = await GalvabexDatabase.OpenAsync(AccountStorage.For(temp.Path, 111).Database))
             Assert.Equal("-100", await first.Settings.GetAsync(SyncService.ChannelKey));
     }
 
     [Fact]
     public async Task AnUpdateCheckFromABuildSaysItIsNotInstalled()
     {
+        using var temp = new TempFolder();
         // As Program.Main does first.
         Velopack.VelopackApp.Build().Run();
-        var status = await UpdateCheck.LookAsync(_root);
+        var status = await UpdateCheck.LookAsync(temp.Path);
 
         Assert.True(status.State == UpdateState.NotInstalled, status.Reason);
         Assert.Null(status.Offer);
