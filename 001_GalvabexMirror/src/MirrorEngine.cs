@@ -74,6 +74,13 @@ public sealed class MirrorEngine
                 FirstWantedMillis = snapshot,
             }),
         ], cancellationToken).ConfigureAwait(false);
+
+        // A wanted entry whose row was dropped, or is gone from the channel, can never come: it is
+        // given up, so that it is neither fetched nor counted as still to go.
+        var live = candidates.Select(candidate => candidate.Id).ToHashSet(StringComparer.Ordinal);
+        await entries.MarkDeclinedAsync(
+            [.. placements.Where(placement => placement.State == MirrorState.Wanted && !live.Contains(placement.Id)).Select(placement => placement.Id)],
+            snapshot, cancellationToken).ConfigureAwait(false);
         var wanted = candidates
             .Where(candidate => !byId.TryGetValue(candidate.Id, out var placement) || placement.State == MirrorState.Wanted)
             .ToList();

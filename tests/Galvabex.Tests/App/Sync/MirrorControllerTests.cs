@@ -111,11 +111,7 @@ public sealed class MirrorControllerTests
         File.Delete((await mirror.FileOfAsync(ids[1]))!);
         Assert.Equal(new FolderRemoval(1, 1, 0), await mirror.RemoveFromFolderAsync([ids[1]]));
 
-        var report = await signed.Sync.DeleteFromChannelAsync(ids);
-        // Then the library rows, as the window settles them.
-        var fate = Galvabex.App.Gallery.DeletedRows.Split(report!.Deleted, await mirror.StatesAsync(report.Deleted));
-        await signed.Library.Media.MarkCloudGoneAsync(fate.Unlink);
-        await signed.Library.Media.DeleteAsync(fate.Drop);
+        var report = await DeleteFromChannelAsync(signed, mirror, ids);
 
         Assert.True(report.Complete);
         Assert.Equal(ids, report.Deleted);
@@ -125,6 +121,39 @@ public sealed class MirrorControllerTests
         Assert.Null(await signed.Library.Media.FindByIdAsync(ids[1]));
         Assert.NotNull(await mirror.FileOfAsync(ids[0]));
         Assert.Equal(0, (await mirror.FillAsync())!.Published);
+    }
+
+    [Fact]
+    public async Task AWantedFileDeletedFromTheChannelBeforeItCameIsNoLongerToGo()
+    {
+        await using var world = new TelegramStandIn();
+        world.Post("Galvabex", "copied.jpg", 2);
+        world.Post("Galvabex", "waiting.jpg", 1);
+        await using var signed = await SignedInSync.StartAsync(world);
+        using var mirror = await MirrorAsync(signed);
+        using var halt = new CancellationTokenSource();
+        mirror.Transferred += (_, step) =>
+        {
+            if (step.State == TransferState.Done) halt.Cancel();
+        };
+        Assert.Null(await mirror.FillAsync(halt.Token));
+        var ids = (await signed.Library.Media.LinkedMessagesAsync()).Select(link => link.Id).ToArray();
+        var waiting = (await mirror.StatesAsync(ids)).Single(state => state.Value == MirrorState.Wanted).Key;
+
+        await DeleteFromChannelAsync(signed, mirror, [waiting]);
+        var report = await mirror.FillAsync();
+
+        Assert.Equal((0, 0), (report!.Remaining, (await mirror.CountsAsync())[MirrorState.Wanted]));
+    }
+
+    /// <summary>Deleted from the channel, then the library rows settled as the window settles them.</summary>
+    private static async Task<Galvabex.Telegram.ChannelDeleteReport?> DeleteFromChannelAsync(SignedInSync signed, MirrorController mirror, IReadOnlyList<string> ids)
+    {
+        var report = await signed.Sync.DeleteFromChannelAsync(ids);
+        var fate = Galvabex.App.Gallery.DeletedRows.Split(report!.Deleted, await mirror.StatesAsync(report.Deleted));
+        await signed.Library.Media.MarkCloudGoneAsync(fate.Unlink);
+        await signed.Library.Media.DeleteAsync(fate.Drop);
+        return report;
     }
 
     private static async Task<MirrorController> MirrorAsync(SignedInSync signed, string? index = null)
