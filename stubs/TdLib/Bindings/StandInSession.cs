@@ -254,16 +254,16 @@ internal sealed class StandInSession : IDisposable
                 return new Ok();
 
             case RequestQrCodeAuthentication:
-                // Another device of the account confirms the link shown after a while.
+                // Another device of the account confirms the link shown after the seconds that qr= gives;
+                // a world without qr= has no such device.
                 SignedInAs(_world.Setting("phone") ?? "");
                 var link = new State.AuthorizationStateWaitOtherDeviceConfirmation
                 {
                     Link = "tg://login?token=" + Convert.ToBase64String(Guid.NewGuid().ToByteArray()).TrimEnd('=').Replace('+', '-').Replace('/', '_'),
                 };
                 Become(link);
-                var seconds = double.TryParse(_world.Setting("qr"), System.Globalization.CultureInfo.InvariantCulture, out var given) ? given : 2;
                 _otherDevice?.Dispose();
-                _otherDevice = new Timer(_ =>
+                _otherDevice = !double.TryParse(_world.Setting("qr"), System.Globalization.CultureInfo.InvariantCulture, out var seconds) ? null : new Timer(_ =>
                 {
                     lock (_gate)
                     {

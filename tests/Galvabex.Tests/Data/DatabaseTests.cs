@@ -41,9 +41,17 @@ public sealed class DatabaseTests
             MigrationLadder.Apply(connection, ImmutableArray.Create(MigrationLadder.Steps[0]), "galvabex.db");
             using var command = connection.CreateCommand();
             command.CommandText = """
-                INSERT INTO media (id, filename, created_at, type, message_id, message_kind) VALUES ('old', 'old.mp4', 9, 'video', 3, 'VIDEO');
-                INSERT INTO settings (key, value) VALUES ('k', 'v');
+                INSERT INTO media (id, filename, created_at, type, message_id, message_kind) VALUES ($id, $filename, $created_at, $type, $message_id, $message_kind);
+                INSERT INTO settings (key, value) VALUES ($key, $value);
                 """;
+            command.Parameters.AddWithValue("$id", "old");
+            command.Parameters.AddWithValue("$filename", "old.mp4");
+            command.Parameters.AddWithValue("$created_at", 9);
+            command.Parameters.AddWithValue("$type", "Video");
+            command.Parameters.AddWithValue("$message_id", 3);
+            command.Parameters.AddWithValue("$message_kind", "VIDEO");
+            command.Parameters.AddWithValue("$key", "k");
+            command.Parameters.AddWithValue("$value", "v");
             command.ExecuteNonQuery();
         }
 

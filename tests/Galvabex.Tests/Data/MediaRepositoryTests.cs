@@ -1,5 +1,6 @@
 using Galvabex.Data;
 using Galvabex.Data.Model;
+using Galvabex.Protocol;
 
 namespace Galvabex.Tests.Data;
 
@@ -8,7 +9,7 @@ public sealed class MediaRepositoryTests
     /// <summary>A catalogue row as the channel reader records one; other tests build theirs here too.</summary>
     internal static MediaRow Row(string id, long createdAt, long messageId, MessageKind kind = MessageKind.Photo, long? size = null) => new()
     {
-        Id = id, FileName = id + ".bin", CreatedAtMillis = createdAt, Type = kind.ToString().ToLowerInvariant(),
+        Id = id, FileName = id + ".bin", CreatedAtMillis = createdAt, Type = kind == MessageKind.Document ? nameof(MediaType.Unknown) : kind.ToString(),
         MessageId = messageId, MessageKind = kind, Size = size, RemoteFileId = messageId * 10,
     };
 
@@ -37,8 +38,8 @@ public sealed class MediaRepositoryTests
         Assert.Equal(0, await db.Media.PositionOfAsync("c"));
         Assert.Null(await db.Media.PositionOfAsync("zz"));
         var sizes = (await db.Media.SizesAsync()).OrderBy(s => s.Id).ToList();
-        Assert.Equal(new MediaSize("a", "photo", 10, false), sizes[0]);
-        Assert.Equal(new MediaSize("d", "photo", null, false), sizes[3]);
+        Assert.Equal(new MediaSize("a", "Photo", 10, false), sizes[0]);
+        Assert.Equal(new MediaSize("d", "Photo", null, false), sizes[3]);
         Assert.Null(await db.Media.FindByIdAsync("zz"));
     }
 

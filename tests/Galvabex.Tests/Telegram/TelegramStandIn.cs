@@ -22,7 +22,7 @@ internal sealed class TelegramStandIn : IAsyncDisposable
     public TelegramStandIn(string settings = "")
     {
         World = Directory.CreateDirectory(Path.Combine(Root, "world")).FullName;
-        File.WriteAllText(Path.Combine(World, "account.txt"), $"phone={Phone}\ncode={Code}\nqr=0.1\n{settings}");
+        File.WriteAllText(Path.Combine(World, "account.txt"), $"phone={Phone}\ncode={Code}\n{settings}");
         Environment.SetEnvironmentVariable("GALVABEX_TELEGRAM_STANDIN", World);
         ColdCache.Settle = TimeSpan.FromMilliseconds(10);
         // TelegramClient.Dispose waits on the pool for TDLib's closed state; on a machine of few

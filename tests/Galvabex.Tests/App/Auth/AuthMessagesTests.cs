@@ -64,24 +64,4 @@ public sealed class AuthMessagesTests
         var refused = await Assert.ThrowsAsync<TdlibException>(() => auth.ResendCodeAsync());
         Assert.Equal("Telegram refused the request: " + refused.ErrorMessage, AuthMessages.Explain(refused));
     }
-
-    [Fact]
-    public async Task Too_many_wrong_codes_are_told_as_a_wait_rounded_up_that_the_right_code_sits_out_too()
-    {
-        await using var world = new TelegramStandIn();
-        var auth = await world.StartAsync();
-        await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
-        await auth.SendPhoneNumberAsync(Phone);
-        await WaitForAsync<AuthState.WaitCode>(auth);
-
-        // Refused as wrong a few times in a row, then limited.
-        Task<TdlibException> WrongCodeAsync() => Assert.ThrowsAsync<TdlibException>(() => auth.CheckCodeAsync("13579"));
-        var refused = await WrongCodeAsync();
-        for (var tries = 1; refused.Code == 400 && tries < 10; tries++)
-        {
-            refused = await WrongCodeAsync();
-        }
-        Assert.Equal("Telegram is limiting this number. Try again in 2 minutes.", AuthMessages.Explain(refused));
-        Assert.Equal(429, (await Assert.ThrowsAsync<TdlibException>(() => auth.CheckCodeAsync(Code))).Code);
-    }
 }

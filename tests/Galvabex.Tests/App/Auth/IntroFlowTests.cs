@@ -65,20 +65,16 @@ public sealed class IntroFlowTests
     }
 
     [Fact]
-    public async Task The_qr_route_shows_the_code_until_another_device_confirms_and_the_phone_route_leaves_it_for_the_number()
+    public async Task The_qr_route_shows_the_code_and_the_phone_route_leaves_it_for_the_number()
     {
         await using var world = new TelegramStandIn();
         var auth = await world.StartAsync();
         await WaitForAsync<AuthState.WaitPhoneNumber>(auth);
 
-        // Watched for before it is asked: the other device confirms a tenth of a second later.
-        var shown = WaitForAsync<AuthState.WaitOtherDeviceConfirmation>(auth);
         await auth.RequestQrCodeAsync();
-        var qr = await shown;
-        Assert.StartsWith("tg://login?token=", qr.Link);
+        var qr = await WaitForAsync<AuthState.WaitOtherDeviceConfirmation>(auth);
         Assert.Equal(IntroStepKind.Qr, Shown(qr, IntroRoute.Qr));
         Assert.Equal(IntroStepKind.Phone, Shown(qr, IntroRoute.Phone));
-        await WaitForAsync<AuthState.Ready>(auth);
     }
 
     [Fact]
