@@ -119,7 +119,7 @@ public sealed class ChannelDeleter(
 				confirmed.Add(link.Id);
 			// Already-gone ids count from the first report, so progress never starts at zero once
 			// a batch lands.
-			progress?.Report(confirmed.Count + alreadyGone);
+			progress?.Report(pending.Count(link => confirmed.Contains(link.Id)) + alreadyGone);
 		}
 
 		// Kept in request order, and an id repeated in the request appears once per repeat.
@@ -129,7 +129,8 @@ public sealed class ChannelDeleter(
 			Asked = ids.Count,
 			Deleted = deleted,
 			AlreadyGone = alreadyGone,
-			Left = pending.Count - confirmed.Count,
+			// Counted per request entry, as pending is, so a repeated id settles with its first copy.
+			Left = pending.Count(link => !confirmed.Contains(link.Id)),
 			Error = error,
 		};
 	}

@@ -98,11 +98,12 @@ public sealed class TelegramAuth : IAsyncDisposable
         ArgumentNullException.ThrowIfNull(onState);
         lock (_stateGate)
         {
-            _observers.Add(onState);
             // The initial call happens under the same lock Publish takes. No change can fall
             // between registering and seeing the current value. The handler blocks every publisher
-            // while it runs, which is why it must return quickly.
+            // while it runs, which is why it must return quickly. It is registered only once that
+            // call returns, so a handler that throws there is not left behind with no handle.
             onState(_state);
+            _observers.Add(onState);
         }
         return new Subscription(this, onState);
     }
@@ -397,11 +398,21 @@ public sealed class TelegramAuth : IAsyncDisposable
         // The probe must not be sent until the update pump is subscribed, so no update that
         // arrives after the probe can slip past unseen. This uses the outer token, because a
         // restart should not abort the wait.
-        await WaitForSubscriptionAsync(client, cancellationToken).ConfigureAwait(false);
+        try
+        {
+            await WaitForSubscriptionAsync(client, cancellationToken).ConfigureAwait(false);
 
-        // The probe answers "where am I right now?", which a pump that modelled only updates would miss whenever TDLib already knows. Its answer goes through
-        // the same handler as the updates.
-        await ProbeAsync(client, cancellationToken).ConfigureAwait(false);
+            // The probe answers "where am I right now?", which a pump that modelled only updates would miss whenever TDLib already knows. Its answer goes through
+            // the same handler as the updates.
+            await ProbeAsync(client, cancellationToken).ConfigureAwait(false);
+        }
+        catch
+        {
+            // The supervisor disposes this client next: the pump stops reading it first.
+            restart.Cancel();
+            await pump.ConfigureAwait(ConfigureAwaitOptions.SuppressThrowing);
+            throw;
+        }
         _started.TrySetResult();
 
         // The pump also returns when the session closes for a log-out, which is told apart from a crash by _restartRequested.

@@ -94,7 +94,9 @@ public sealed partial class MainWindow
         finally
         {
             // The source is disposed only after the finally above has read IsCancellationRequested
-            // on it.
+            // on it. Cancelled first, so a newer pass that holds it as the one it replaced never
+            // hands the slot back to a disposed source.
+            fill.Cancel();
             fill.Dispose();
         }
     }

@@ -282,6 +282,10 @@ public sealed partial class MainWindow : Window
         }
         catch (Exception)
         {
+            // The window opens on what came back; the last account's library is looked for anyway.
+            available = _rehearsal is { Length: > 0 } rehearsal
+                ? Path.GetFullPath(rehearsal)
+                : AccountStorage.ExistingLibraryFor(_root, _lastAccount);
         }
         finally
         {

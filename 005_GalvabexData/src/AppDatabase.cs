@@ -116,8 +116,8 @@ public sealed class AppDatabase : IDisposable, ISqliteStore
         return _readers.RunAsync(work, cancellationToken);
     }
 
-    // Cache=Shared for both roles: pooling is off, so each operation opens
-    // and closes its own connection against the shared page cache.
+    // Cache=Private for both roles: a shared cache would turn a read during a
+    // write into an immediate table-lock error instead of a WAL snapshot.
     private static string WriterConnectionString(string path)
     {
         var builder = new SqliteConnectionStringBuilder
@@ -125,7 +125,7 @@ public sealed class AppDatabase : IDisposable, ISqliteStore
             DataSource = path,
             Mode = SqliteOpenMode.ReadWriteCreate,
             Pooling = false,
-            Cache = SqliteCacheMode.Shared,
+            Cache = SqliteCacheMode.Private,
         };
 
         return builder.ToString();
@@ -138,7 +138,7 @@ public sealed class AppDatabase : IDisposable, ISqliteStore
             DataSource = path,
             Mode = SqliteOpenMode.ReadOnly,
             Pooling = false,
-            Cache = SqliteCacheMode.Shared,
+            Cache = SqliteCacheMode.Private,
         };
 
         return builder.ToString();

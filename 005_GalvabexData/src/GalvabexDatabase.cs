@@ -121,8 +121,8 @@ public sealed class GalvabexDatabase : IDisposable, ISqliteStore
         Func<SqliteConnection, T> work,
         CancellationToken cancellationToken) => ReadAsync(work, cancellationToken);
 
-    // Cache=Shared on both roles keeps the connections on SQLite's shared
-    // page cache.
+    // Cache=Private on both roles: a shared cache would turn a read during a
+    // write into an immediate table-lock error instead of a WAL snapshot.
     private static string WriterConnectionString(string path)
     {
         var builder = new SqliteConnectionStringBuilder
@@ -130,7 +130,7 @@ public sealed class GalvabexDatabase : IDisposable, ISqliteStore
             DataSource = path,
             Mode = SqliteOpenMode.ReadWriteCreate,
             Pooling = false,
-            Cache = SqliteCacheMode.Shared,
+            Cache = SqliteCacheMode.Private,
         };
 
         return builder.ToString();
@@ -143,7 +143,7 @@ public sealed class GalvabexDatabase : IDisposable, ISqliteStore
             DataSource = path,
             Mode = SqliteOpenMode.ReadOnly,
             Pooling = false,
-            Cache = SqliteCacheMode.Shared,
+            Cache = SqliteCacheMode.Private,
         };
 
         return builder.ToString();

@@ -137,8 +137,8 @@ public sealed class MirrorDatabase : IDisposable
         command.ExecuteNonQuery();
     }
 
-    // Cache=Shared for both roles: pooling is off (per-operation
-    // open/close), so connections share the in-memory page cache.
+    // Cache=Private for both roles: a shared cache would turn a read during a
+    // write into an immediate table-lock error instead of a WAL snapshot.
     private static string WriterConnectionString(string path)
     {
         var builder = new SqliteConnectionStringBuilder
@@ -146,7 +146,7 @@ public sealed class MirrorDatabase : IDisposable
             DataSource = path,
             Mode = SqliteOpenMode.ReadWriteCreate,
             Pooling = false,
-            Cache = SqliteCacheMode.Shared,
+            Cache = SqliteCacheMode.Private,
         };
 
         return builder.ToString();
@@ -159,7 +159,7 @@ public sealed class MirrorDatabase : IDisposable
             DataSource = path,
             Mode = SqliteOpenMode.ReadOnly,
             Pooling = false,
-            Cache = SqliteCacheMode.Shared,
+            Cache = SqliteCacheMode.Private,
         };
 
         return builder.ToString();

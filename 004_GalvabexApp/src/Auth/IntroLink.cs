@@ -54,8 +54,14 @@ public sealed class IntroLink : Grid
         _row.Children.Add(_label);
         Children.Add(_row);
 
-        // Fires on any pointer press, whatever the button, and before release.
-        _row.PointerPressed += (_, _) => Pressed?.Invoke(this, EventArgs.Empty);
+        // Fires on a press of the primary button, a touch or a pen, before release.
+        _row.PointerPressed += (_, e) =>
+        {
+            if (e.GetCurrentPoint(_row).Properties.IsLeftButtonPressed)
+            {
+                Pressed?.Invoke(this, EventArgs.Empty);
+            }
+        };
         _row.KeyDown += (_, e) =>
         {
             // Enter and Space are marked handled, so they do not also reach a parent that would

@@ -129,6 +129,7 @@ internal sealed class PasswordStep : IntroStep
         if (_recovering)
         {
             _note.Text = AuthMessages.NoEmailAccess;
+            ToolTipService.SetToolTip(_note, _note.Text);
             _note.Visibility = Visibility.Visible;
             return;
         }

@@ -253,8 +253,12 @@ internal sealed class PhoneStep : IntroStep
         }
 
         // An empty code clears the picker rather than matching the first country that might share
-        // no digits. When two countries share a code, the first in name order wins.
-        var match = digits.Length == 0 ? -1 : _countries.FindIndex(country => country.CallingCode == digits);
+        // no digits. When two countries share a code, the one picked stays; else the first in
+        // name order wins.
+        var picked = _country.SelectedIndex;
+        var match = digits.Length == 0 ? -1
+            : picked >= 0 && picked < _countries.Count && _countries[picked].CallingCode == digits ? picked
+            : _countries.FindIndex(country => country.CallingCode == digits);
         // Setting SelectedIndex only on change avoids a SelectionChanged that the flag would
         // swallow anyway.
         if (match != _country.SelectedIndex)

@@ -72,7 +72,7 @@ public sealed class GridGeometry
         // 6) / 4 = 98.5.
         TileSize = Columns == 0 ? 0 : Math.Max(0, (width - (Columns - 1) * gap) / Columns);
 
-        HeaderHeight = days is null ? 0 : 40;
+        HeaderHeight = days is null || days.Days == 0 ? 0 : 40;
 
         // Without days, or with zero days, everything sits in one section with no day and no
         // header height.

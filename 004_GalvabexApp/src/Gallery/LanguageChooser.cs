@@ -72,7 +72,17 @@ public sealed class LanguageChooser : StackPanel
     }
 
     /// <summary>Called when the display language changes</summary>
-    public void Retext() => Paint();
+    public void Retext()
+    {
+        // Each row's name, and the accessible name read from it, in the new language.
+        foreach (var option in _options)
+        {
+            option.Label.Text = Strings.Of(Languages.NameOf(option.Language));
+            AutomationProperties.SetName(option.Row, option.Label.Text);
+        }
+
+        Paint();
+    }
 
     private ThemeMode Mode { get; set; }
 
@@ -112,8 +122,7 @@ public sealed class LanguageChooser : StackPanel
         row.Children.Add(mark);
         row.Children.Add(name);
 
-        // The accessible name is the label text at build time; Retext repaints but leaves this
-        // name as it was.
+        // The accessible name is the label text; Retext sets both again in a new language.
         AutomationProperties.SetName(row, name.Text);
         AutomationProperties.SetAccessibilityView(row, AccessibilityView.Content);
 

@@ -12,12 +12,12 @@ public static class MediaClock
     }
 
     /// <summary>The time left from the position to the end of the length</summary>
-    /// <remarks>The length is rounded up and the position down, so it reaches zero at the end</remarks>
+    /// <remarks>What is left is rounded up, so it reaches zero at the end</remarks>
     public static string Remaining(TimeSpan position, TimeSpan duration)
     {
-        // For a 10.2 s clip at position 10.5 s, 11 - 10 leaves 1 second; the Max keeps a position
-        // past the end from showing a negative time.
-        var left = WholeSecondsUp(duration) - WholeSecondsDown(position);
+        // For a 10.2 s clip at position 10.1 s, 0.1 s rounds up to 1 second; at or past the end
+        // nothing is left, never a negative time.
+        var left = WholeSecondsUp(duration - position);
 
         return "-" + Clock(Math.Max(0, left));
     }

@@ -787,6 +787,8 @@ public sealed class MediaViewer : Grid
       return channel;
     }
 
+    // A load abandoned for another item says nothing over that item's note.
+    cancellationToken.ThrowIfCancellationRequested();
     Say(Strings.Of(Text.ConnectingToTelegram));
     // The wait is up to 30 seconds, polling every 250 ms. A cancel during the delay throws out of
     // the method, which ends the load for a reader who has moved on.
@@ -875,6 +877,8 @@ public sealed class MediaViewer : Grid
       }
       catch (Exception) when (!cancellationToken.IsCancellationRequested)
       {
+        // The note says why no more came.
+        Say(Strings.Of(Text.CouldNotFetchFullSize));
         return;
       }
 
@@ -885,7 +889,16 @@ public sealed class MediaViewer : Grid
 
       if (file is { Length: > 0 } && File.Exists(file))
       {
-        ShowFile(file, cancellationToken);
+        // A video plays from the copy; a picture shows.
+        if (IsVideo(row))
+        {
+          StartPlayer(row, File.OpenRead(file));
+        }
+        else
+        {
+          ShowFile(file, cancellationToken);
+        }
+
         return;
       }
     }

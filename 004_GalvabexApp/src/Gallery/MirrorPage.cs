@@ -32,6 +32,7 @@ public sealed class MirrorPage : Grid
 	private readonly SwitchRow _autoSync = new(Text.AutoSync, Text.AutoSyncDetail);
 	private Sync.MirrorController? _mirror;
 	private Palette _palette = Palette.Night;
+	private bool _working;
 
 	public event EventHandler<bool>? AutoSyncFlipped;
 	public event EventHandler? RefetchRequested,
@@ -160,9 +161,9 @@ public sealed class MirrorPage : Grid
 		_autoSync.Set(_mirror.AutoSync, false);
 		_autoSync.Paint(_palette);
 		_path.Text = _mirror.Root ?? Strings.Of(Text.NoFolderChosenYet);
-		// Copying needs a destination, so the button stays disabled until a folder is chosen. Say
-		// may later disable it again while work is running.
-		_fill.IsEnabled = _mirror.Root is not null;
+		// Copying needs a destination, so the button stays disabled until a folder is chosen, and
+		// while Say last told of work running.
+		_fill.IsEnabled = _mirror.Root is not null && !_working;
 		_refetch.Visibility = _mirror.HeldBack.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
 		// Warn when the mirror sits inside a cloud-synced folder.
@@ -195,6 +196,7 @@ public sealed class MirrorPage : Grid
 	public void Say(Sync.MirrorStatus status)
 	{
 		_status.Text = status.Text;
+		_working = status.Working;
 		// Both the running state and the folder are checked, so finishing a run never enables Copy
 		// for a page with no folder.
 		_fill.IsEnabled = !status.Working && _mirror?.Root is not null;

@@ -1248,16 +1248,16 @@ public sealed class PhotoGrid : Grid
         {
             DragMoved(e);
         }
-        if (!_autoScrolling)
-        {
-            return;
-        }
-        // A pointer that has wandered off the pressed tile ends its hold.
+        // A pointer that has wandered off the pressed tile ends its hold, scrolling or not.
         var current = e.GetCurrentPoint(this).Position;
         if (_pressedIndex >= 0 && LongPress.Escaped(_pressedAt.X, _pressedAt.Y, current.X, current.Y))
         {
             _holdTimer?.Stop();
             _pressedIndex = -1;
+        }
+        if (!_autoScrolling)
+        {
+            return;
         }
         // The pace is the pointer's distance from where the press came down; the frame
         // loop reads it, so only the latest position is needed here.
@@ -2199,9 +2199,6 @@ public sealed class PhotoGrid : Grid
     /// <param name="cancellationToken">Stops the drain.</param>
     private async Task DrainAsync(CancellationToken cancellationToken)
     {
-        // The generation is read once at the start, so a preview that lands after Show moved to
-        // another library is stored but never written into the new rows or tiles.
-        var generation = _generation;
         try
         {
             // Up to three drains share one scheduler; each takes a request, fetches it, and hands
@@ -2209,6 +2206,10 @@ public sealed class PhotoGrid : Grid
             // stays counted as in flight.
             while (!cancellationToken.IsCancellationRequested && _decodes.Take() is { } request)
             {
+                // The generation is read as each request is taken, so a preview that lands after
+                // Show moved on is stored but never written into the new rows or tiles, while a
+                // request of the new generation is.
+                var generation = _generation;
                 try
                 {
                     if (!_rows.TryGetValue(request.Index, out var row) || row.Id != request.Key)
@@ -2220,7 +2221,6 @@ public sealed class PhotoGrid : Grid
                     {
                         continue;
                     }
-                    _sharpened[row.Id] = request.Size;
                     // The path is written to the database before the generation check: a preview
                     // fetched for a chat that has since closed is still kept for the next visit.
                     await _library.Database.Media.SetPreviewPathsAsync([new(row.Id, path)], cancellationToken);
@@ -2230,6 +2230,8 @@ public sealed class PhotoGrid : Grid
                     {
                         continue;
                     }
+                    // Sharpened only once it reaches the rows, so one that did not is asked again.
+                    _sharpened[row.Id] = request.Size;
                     // A path that differs from the row's old one makes the cached decode at this
                     // size stale, so it is dropped and Paint decodes the new file.
                     if (!string.Equals(now.PreviewPath, path, StringComparison.OrdinalIgnoreCase))
@@ -2286,7 +2288,7 @@ public sealed class PhotoGrid : Grid
             BitmapImage icon = new();
             await icon.SetSourceAsync(stream);
             // Kept at size 0, where the backdrop looks for it.
-            _pictures.Put(id, 0, icon, 80L * 80);
+            _pictures.Put(id, 0, icon, TileDecode.MiniThumbCost);
             // The tile may have recycled, or be showing another row by now.
             if (_live.TryGetValue(index, out var now) && ReferenceEquals(now, tile) &&
                 _rows.TryGetValue(index, out var row) && string.Equals(row.Id, id, StringComparison.Ordinal))

@@ -20,9 +20,9 @@ namespace Galvabex.App.Gallery;
 public static class TileDecode
 {
 	/// <summary>
-	/// The cost charged for holding a mini thumbnail.
+	/// The cost charged for holding a mini thumbnail, in bytes like every other cost.
 	/// </summary>
-	public const long MiniThumbCost = 80L * 80;
+	public const long MiniThumbCost = 80L * 80 * BytesPerPixel;
 
 	/// <summary>
 	/// The cost of a decoded pixel, an upper estimate is what a budget wants.

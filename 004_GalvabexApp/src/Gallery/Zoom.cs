@@ -16,10 +16,10 @@ namespace Galvabex.App.Gallery;
 public readonly record struct Zoom(double Scale, double PanX, double PanY)
 {
     /// <summary>
-    /// True when the picture is exactly as it was opened — the button's mark, and what tells a deliberate zoom from a pan with an invisible 1.0001
-    /// in it.
+    /// True when the picture is as it was opened, up to a rounding step such as a wheel in and back out leaves — the button's mark, and what tells
+    /// a deliberate zoom from a pan with an invisible 1.0001 in it.
     /// </summary>
-    public bool IsFitted => Scale <= 1;
+    public bool IsFitted => Scale < 1.001;
 }
 
 /// <summary>

@@ -29,6 +29,9 @@ internal sealed class NightSwitch : Grid
     private readonly Ellipse _knob;
     private readonly TranslateTransform _slide = new();
 
+    /// <summary>The last ride, which holds the knob where it ended until it is stopped.</summary>
+    private Storyboard? _travel;
+
     private readonly SolidColorBrush _trackFill = new();
     private readonly SolidColorBrush _trackEdge = new();
     private readonly SolidColorBrush _knobFill = new();
@@ -85,6 +88,8 @@ internal sealed class NightSwitch : Grid
         IsOn = on;
 
         var to = on ? Travel : 0;
+        // A finished ride still holds X at its end; it lets go first, so the place set below shows.
+        _travel?.Stop();
         // Setting the same state again, or asking not to animate, puts the knob at its end at
         // once, so a repeated call never replays the ride.
         if (!animate || !changed)
@@ -108,6 +113,7 @@ internal sealed class NightSwitch : Grid
         // Pins the final place on X once the ride ends, so the knob stays at its end after the
         // animation lets go.
         travel.Completed += (_, _) => _slide.X = to;
+        _travel = travel;
         travel.Begin();
     }
 

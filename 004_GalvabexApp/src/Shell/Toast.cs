@@ -164,6 +164,9 @@ internal sealed class Toast : Grid
         _linger.Stop();
         // Dropping the action means a hidden note cannot run it later.
         _action = null;
+        // A note hidden from under the pointer hears no exit; without this the next note's clock
+        // would never start.
+        _hovered = false;
         _ring.IsActive = false;
         Visibility = Visibility.Collapsed;
     }

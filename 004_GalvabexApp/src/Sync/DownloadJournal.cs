@@ -67,7 +67,17 @@ public sealed class DownloadJournal
         _halt = DownloadHalt.None;
         _running = true;
 
-        // What is already done still counts toward the carried-on pass.
+        // What is already done still counts toward the carried-on pass. A skipped or failed file
+        // leaves its column: one still wanted is in this count, and settles again when reached.
+        foreach (var (id, state) in _fill)
+        {
+            if (state is TransferState.Skipped or TransferState.Failed)
+            {
+                _fill.Remove(id);
+            }
+        }
+
+        _skipped = _failed = 0;
         _total = _done + Math.Max(0, wanted);
         Changed?.Invoke(this, EventArgs.Empty);
     }

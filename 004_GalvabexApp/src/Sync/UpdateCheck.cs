@@ -114,11 +114,11 @@ public static class UpdateCheck
         catch (Exception failure) { return new(UpdateState.Unreachable, Reason: failure.Message); }
     }
 
-    /// <summary>An absolute address that is not a file is a web feed; anything else is read as a directory of releases.</summary>
+    /// <summary>An absolute address that is not a file is a web feed; anything else is read as a directory of releases, a file address by its local path.</summary>
     private static IUpdateSource Source(string feed) =>
         Uri.TryCreate(feed, UriKind.Absolute, out var address) && !address.IsFile
             ? new SimpleWebSource(feed)
-            : new SimpleFileSource(new DirectoryInfo(feed));
+            : new SimpleFileSource(new DirectoryInfo(address?.IsFile == true ? address.LocalPath : feed));
 
     /// <summary>The sentence for the state.</summary>
     internal static string Say(UpdateStatus status) => status.State switch

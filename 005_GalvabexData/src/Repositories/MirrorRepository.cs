@@ -346,7 +346,8 @@ WHERE id IN ({inList}) AND state = $mirrored;
 UPDATE mirror SET
     state        = $wanted,
     first_wanted = $now,
-    last_present = NULL
+    last_present = NULL,
+    declined_at  = NULL
 WHERE id IN ({inList}) AND state = $declined;
 """;
                 changed += command.ExecuteNonQuery();

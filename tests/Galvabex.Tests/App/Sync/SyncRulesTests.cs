@@ -1,5 +1,6 @@
 using Galvabex.App.Sync;
 using Galvabex.Data;
+using Galvabex.Mirror;
 using Galvabex.Tests.Data;
 
 namespace Galvabex.Tests.App.Sync;
@@ -14,6 +15,24 @@ public sealed class SyncRulesTests
         // A pause outranks the switch: no run now and none owed.
         Assert.Equal(AutoSyncStep.Nothing, AutoSync.Decide(on: true, folder: true, channel: true, running: true, paused: true));
         Assert.Equal(AutoSyncStep.Nothing, AutoSync.Decide(on: true, folder: false, channel: true, running: false, paused: false));
+    }
+
+    [Fact]
+    public void APassCarriedOnAfterASkipIsBusyUntilItsWaitingFileSettles()
+    {
+        var journal = new DownloadJournal();
+        journal.Begin(3);
+        journal.Note(new TransferStep("a", "a.jpg", 1, TransferState.Done));
+        journal.Note(new TransferStep("b", "b.jpg", 1, TransferState.Skipped));
+        journal.Note(new TransferStep("c", "c.jpg", 1, TransferState.Downloading));
+        journal.Pause();
+
+        // The skipped file has left the channel: only the one halted mid-way is still wanted.
+        journal.Continue(1);
+
+        Assert.Equal((2, 1, true), (journal.Summary.Total, journal.Summary.Settled, journal.Summary.IsBusy));
+        journal.Note(new TransferStep("c", "c.jpg", 1, TransferState.Done));
+        Assert.Equal((2, false), (journal.Summary.Settled, journal.Summary.IsBusy));
     }
 
     [Fact]
@@ -52,5 +71,21 @@ public sealed class SyncRulesTests
 
         Assert.True(status.State == UpdateState.NotInstalled, status.Reason);
         Assert.Null(status.Offer);
+    }
+
+    [Fact]
+    public async Task AnInstalledCopyReadsAFileFeedFromItsFolder()
+    {
+        using var temp = new TempFolder();
+        var feed = Directory.CreateDirectory(temp.File("releases"));
+        // The index of this system's channel offers a newer full package.
+        File.WriteAllText(Path.Combine(feed.FullName, $"releases.{(OperatingSystem.IsWindows() ? "win" : "linux")}.json"),
+            """{"Assets":[{"PackageId":"Galvabex","Version":"2.0.0","Type":"Full","FileName":"Galvabex-2.0.0-full.nupkg","SHA1":"00","Size":1}]}""");
+        var installed = new Velopack.Locators.TestVelopackLocator("Galvabex", "1.0.0", temp.File("packages"), null);
+
+        var status = await UpdateCheck.LookAsync(new Uri(feed.FullName).AbsoluteUri, installed);
+
+        Assert.True(status.State == UpdateState.Available, status.Reason);
+        Assert.Equal("2.0.0", status.Offer!.Version);
     }
 }

@@ -75,6 +75,20 @@ public sealed class SyncServiceTests
     }
 
     [Fact]
+    public async Task AnIdAskedTwiceIsDeletedFromTheChannelAndTheRunIsComplete()
+    {
+        await using var world = new TelegramStandIn();
+        var source = world.Post("Galvabex", "beach.jpg");
+        await using var signed = await SignedInSync.StartAsync(world);
+        var id = (await signed.Library.Media.LinkedMessagesAsync()).Single().Id;
+
+        var report = await signed.Sync.DeleteFromChannelAsync([id, id]);
+
+        Assert.Equal((true, 0, 2), (report!.Complete, report.Left, report.Deleted.Count));
+        Assert.False(File.Exists(source));
+    }
+
+    [Fact]
     public async Task SignedOutAndInAsAnotherAccountItOpensThatAccountsOwnLibrary()
     {
         await using var world = new TelegramStandIn();
