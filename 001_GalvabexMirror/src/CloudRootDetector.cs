@@ -220,7 +220,7 @@ public sealed class CloudRootDetector
         foreach (var candidate in ancestors)
         {
             // The first existing entry is asked and no further ancestor is tried, whatever that
-            // entry answers.
+            // entry answers: the answer covers a path beneath a sync root as well as the root.
             if (_environment.AttributesOf(candidate) is not null)
             {
                 return _environment.AskCloudFilesApi(candidate);

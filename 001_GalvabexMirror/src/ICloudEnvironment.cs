@@ -6,7 +6,7 @@ namespace Galvabex.Mirror;
 public interface ICloudEnvironment
 {
     /// <summary>
-    /// Asks the operating system whether <paramref name="fullPath"/> is itself a cloud sync root.
+    /// Asks the operating system whether <paramref name="fullPath"/> is a cloud sync root or lies beneath one.
     /// </summary>
     /// <param name="fullPath">
     /// An absolute path. No comparison is performed against a root known elsewhere.
