@@ -282,10 +282,8 @@ public sealed partial class MainWindow : Window
         }
         catch (Exception)
         {
-            // The window opens on what came back; the last account's library is looked for anyway.
-            available = _rehearsal is { Length: > 0 } rehearsal
-                ? Path.GetFullPath(rehearsal)
-                : AccountStorage.ExistingLibraryFor(_root, _lastAccount);
+            // The window opens on what came back; the library is looked for anyway.
+            available = LibraryToOpen();
         }
         finally
         {
@@ -383,12 +381,17 @@ public sealed partial class MainWindow : Window
         Layout();
         _restored = true;
 
-        // A non-empty rehearsal path is used as given, made absolute; otherwise the last account's
-        // library, or null when none exists.
-        return _rehearsal is { Length: > 0 } rehearsal
+        return LibraryToOpen();
+    }
+
+    /// <summary>
+    /// A non-empty rehearsal path is used as given, made absolute; otherwise the last account's
+    /// library, or null when none exists.
+    /// </summary>
+    private string? LibraryToOpen() =>
+        _rehearsal is { Length: > 0 } rehearsal
             ? Path.GetFullPath(rehearsal)
             : AccountStorage.ExistingLibraryFor(_root, _lastAccount);
-    }
 
     /// <summary>
     /// Settings are stored as text; a missing key or one that does not parse as an
