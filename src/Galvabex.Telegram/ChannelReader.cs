@@ -84,10 +84,10 @@ public sealed class ChannelReader
             || (cursor is { } bookmark && tip.Known && (tip.Newest is not { } tipNewest || tipNewest < bookmark));
 
         // A null start asks the walk for the whole channel; otherwise it starts from the cursor.
-        var p = await _walk.ReadAsync(chatId, walkAll ? null : cursor, progress, cancellationToken).ConfigureAwait(false);
+        var walked = await _walk.ReadAsync(chatId, walkAll ? null : cursor, progress, cancellationToken).ConfigureAwait(false);
         // Withdrawing happens before the count check and before Build, so own deletions neither
         // inflate FilesSeen against the server count nor get written back as rows.
-        var history = WithoutOurDeletions(p, ours);
+        var history = WithoutOurDeletions(walked, ours);
 
         // A walk that saw more than TDLib says the channel holds is a walk of a cache that was behind.
         // Reported, not banked: nothing is written for a page there is reason to doubt.
