@@ -6,7 +6,7 @@ namespace Galvabex.Telegram;
 
 /// <summary>
 /// Discovers candidate storage channels from the operator's own chat list,
-/// <b>without</b> asking them to pick one or to paste a join link (WI-026).
+/// <b>without</b> asking them to pick one or to paste a join link.
 /// </summary>
 /// <remarks>
 /// <para>Every supergroup the operator is a member of is examined: its recent
@@ -14,7 +14,7 @@ namespace Galvabex.Telegram;
 /// carries several Galvabex volumes is a <b>candidate</b>, not an answer — the
 /// client never names the storage channel from this alone (the
 /// establish-not-trust rule). Selection of, and binding to, a specific chat is
-/// the hosting application's decision to confirm (WI-089).</para>
+/// the hosting application's decision to confirm.</para>
 /// <para>Reading another chat's messages requires that chat to be open. Each
 /// chat is opened, sampled and closed individually; a chat that refuses to
 /// open is skipped rather than failing the whole search.</para>
