@@ -223,10 +223,9 @@ public sealed partial class StorageChannelFinder
         // This counts only within the sample, so a chat with 30 of our messages, only 20 of which
         // are recent, scores 20 at most (or 21 when the newest is prepended).
         var recognised = sample.Count(LooksLikeOurs);
-        var candidate = new StorageChannelCandidate(
+        return new StorageChannelCandidate(
             chatId, chat.Title ?? string.Empty, sampled, recognised,
             IsOwnedByThisAccount: await IsOwnedByThisAccountAsync(chat, cancellationToken).ConfigureAwait(false));
-        return candidate;
     }
 
     /// <summary>Reads the chat's recent history, newest first.</summary>
