@@ -107,10 +107,8 @@ internal sealed class UpdateBroadcaster
             // Copy-on-write: a fresh array of length n + 1, e.g. 2 subscribers become 3, so a
             // concurrent Publish never sees a partly built array.
             var next = new Channel<Update>[_subscribers.Length + 1];
-            int index = 0;
-            _subscribers.CopyTo(next.AsSpan()[index..]);
-            index += _subscribers.Length;
-            next[index] = channel;
+            _subscribers.CopyTo(next, 0);
+            next[_subscribers.Length] = channel;
             _subscribers = next;
         }
     }
