@@ -558,7 +558,7 @@ public sealed class TelegramAuth : IAsyncDisposable
         }
 
         // Exactly once per client however many redeliveries of the state arrive - see ApplyAsync. Claimed only now that the key is in hand.
-        if (Interlocked.CompareExchange(ref _parametersSent, 0b1, 0) != 0)
+        if (Interlocked.CompareExchange(ref _parametersSent, 1, 0) != 0)
         {
             return;
         }
