@@ -28,22 +28,22 @@ public sealed class MediaRepository
         {
             // Three parallel lists with one entry per row. Index i in each list describes the same
             // row, and the arrays keep that alignment.
-            var keys = new List<long>(1024);
-            var pkeys = new List<long>(1024);
+            var createdAt = new List<long>(1024);
+            var rowIds = new List<long>(1024);
             var ids = new List<string>(1024);
             using var command = Sql.Command(connection, null,
                 "SELECT created_at, rowid, id FROM media ORDER BY created_at DESC, id DESC;");
             using var reader = command.ExecuteReader();
             while (reader.Read())
             {
-                keys.Add(reader.GetInt64(0));
-                pkeys.Add(reader.GetInt64(1));
+                createdAt.Add(reader.GetInt64(0));
+                rowIds.Add(reader.GetInt64(1));
                 ids.Add(reader.GetString(2));
             }
 
             // An empty table always returns the shared Empty spine rather than three zero-length
             // arrays.
-            return keys.Count == 0 ? MediaSpine.Empty : new MediaSpine(keys.ToArray(), pkeys.ToArray(), ids.ToArray());
+            return createdAt.Count == 0 ? MediaSpine.Empty : new MediaSpine(createdAt.ToArray(), rowIds.ToArray(), ids.ToArray());
         }, cancellationToken);
 
     /// <summary>One sorted window of rows, ordered LIMIT/OFFSET, indexed for both directions.</summary>
