@@ -36,7 +36,7 @@ public sealed partial class MirrorScan
     private const FileAttributes NotLocal = RecallOnOpen | RecallOnDataAccess | FileAttributes.Offline;
 
     private readonly string _root;
-    private readonly string _native;
+    private readonly string _extendedRoot;
 
     public MirrorScan(string root)
     {
@@ -45,7 +45,7 @@ public sealed partial class MirrorScan
         _root = root;
         // The extended form is used only for walking; paths handed to FileIdentity are built from
         // the plain root.
-        _native = MirrorLayout.ExtendedPath(root);
+        _extendedRoot = MirrorLayout.ExtendedPath(root);
     }
 
     /// <summary>
@@ -243,16 +243,16 @@ public sealed partial class MirrorScan
         var failures = new List<string>();
         int offline = 0;
         bool rootRead = true;
-        // Despite its name this is a stack, so the walk goes depth first; the order of the
+        // This is a stack, so the walk goes depth first; the order of the
         // report's failures follows from that.
-        var queue = new Stack<(string Path, string Relative)>();
+        var pending = new Stack<(string Path, string Relative)>();
         // The extended form of the root, so that long paths can be walked.
-        queue.Push((_native, string.Empty));
+        pending.Push((_extendedRoot, string.Empty));
 
-        while (queue.Count > 0)
+        while (pending.Count > 0)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var (path, relative) = queue.Pop();
+            var (path, relative) = pending.Pop();
             List<FileSystemInfo> entries;
             // The listing is copied into a list inside the try, so a failure part way through the
             // enumeration is caught here instead of escaping from the loop below.
@@ -295,7 +295,7 @@ public sealed partial class MirrorScan
                     }
                     // The full name is pushed so that subfolders keep the extended form of the
                     // root.
-                    queue.Push((entry.FullName, child));
+                    pending.Push((entry.FullName, child));
                     continue;
                 }
 
