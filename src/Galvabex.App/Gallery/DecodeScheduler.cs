@@ -1,6 +1,4 @@
-using Galvabex.App.Gallery;
-
-namespace Galvabex.App.Services.Cache;
+namespace Galvabex.App.Gallery;
 
 /// <summary>One tile's picture to fetch: the tile's index, the item's id and the size wanted.</summary>
 public sealed record DecodeRequest(int Index, string Key, int Size);

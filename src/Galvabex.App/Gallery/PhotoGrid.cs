@@ -7,8 +7,6 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading;
 using System.Threading.Tasks;
 using Galvabex.App.Localisation;
-using Galvabex.App.Services;
-using Galvabex.App.Services.Cache;
 using Galvabex.App.Theme;
 using Galvabex.Data.Model;
 using Galvabex.Telegram;

@@ -1,5 +1,4 @@
 using Galvabex.App.Gallery;
-using Galvabex.App.Services.Cache;
 using Galvabex.Data.Model;
 
 namespace Galvabex.Tests.App.Gallery;
