@@ -359,11 +359,11 @@ public sealed class AccountPage : Grid
         {
             // The folder is measured against what the drive has in use. When the drive is unknown
             // this is 0 and the right-hand caption stays blank rather than reading as zero bytes.
-            var drivesTotal = _drive?.Used ?? 0L;
+            var driveUsed = _drive?.Used ?? 0L;
             _folder.Show(
                 FileSizes.Say(folder.Bytes),
-                drivesTotal > 0 ? FileSizes.Say(drivesTotal) : string.Empty,
-                AccountTotals.Share(folder.Bytes, drivesTotal));
+                driveUsed > 0 ? FileSizes.Say(driveUsed) : string.Empty,
+                AccountTotals.Share(folder.Bytes, driveUsed));
             _folderCounts.Show(folder);
         }
 

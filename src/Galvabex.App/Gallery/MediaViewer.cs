@@ -327,15 +327,15 @@ public sealed class MediaViewer : Grid
   /// <summary>Clears the button's own backgrounds and borders, so only the circle behind the arrow lights.</summary>
   private static void Hollow(Control control)
   {
-    var lens = new SolidColorBrush(Colors.Transparent);
-    control.Resources["ButtonBackground"] = lens;
-    control.Resources["ButtonBackgroundPointerOver"] = lens;
-    control.Resources["ButtonBackgroundPressed"] = lens;
-    control.Resources["ButtonBackgroundDisabled"] = lens;
-    control.Resources["ButtonBorderBrush"] = lens;
-    control.Resources["ButtonBorderBrushPointerOver"] = lens;
-    control.Resources["ButtonBorderBrushPressed"] = lens;
-    control.Resources["ButtonBorderBrushDisabled"] = lens;
+    var clear = new SolidColorBrush(Colors.Transparent);
+    control.Resources["ButtonBackground"] = clear;
+    control.Resources["ButtonBackgroundPointerOver"] = clear;
+    control.Resources["ButtonBackgroundPressed"] = clear;
+    control.Resources["ButtonBackgroundDisabled"] = clear;
+    control.Resources["ButtonBorderBrush"] = clear;
+    control.Resources["ButtonBorderBrushPointerOver"] = clear;
+    control.Resources["ButtonBorderBrushPressed"] = clear;
+    control.Resources["ButtonBorderBrushDisabled"] = clear;
   }
 
   /// <summary>A round chrome button, grey under the pointer and while pressed.</summary>

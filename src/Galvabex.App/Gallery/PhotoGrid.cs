@@ -72,7 +72,7 @@ public sealed class PhotoGrid : Grid
 
     private Func<MediaRow, int, CancellationToken, Task<string?>>? _previews;
 
-    private CancellationTokenSource? _fetching2;
+    private CancellationTokenSource? _sharpening;
 
     private TileScale _scale;
 
@@ -317,12 +317,12 @@ public sealed class PhotoGrid : Grid
     /// <summary>Lets go of whatever is in flight.</summary>
     public void Close()
     {
-        var cts = _fetching2;
+        var cts = _sharpening;
         if (cts is null)
         {
             return;
         }
-        _fetching2 = null;
+        _sharpening = null;
         cts.Cancel();
         cts.Dispose();
     }
@@ -563,9 +563,9 @@ public sealed class PhotoGrid : Grid
         if (control && e.Key == VirtualKey.Space)
         {
             // Ctrl+Space toggles the focused item; with no ring yet it only brings the ring back.
-            if (!Reveal() && IdAt(_focus) is { } idv)
+            if (!Reveal() && IdAt(_focus) is { } id)
             {
-                _selection.Toggle(idv);
+                _selection.Toggle(id);
                 AfterSelectionChanged();
             }
             e.Handled = true;
@@ -2182,13 +2182,13 @@ public sealed class PhotoGrid : Grid
 
         // One token source is shared by every drain until Close cancels it; Close sets it to null
         // so the next Sharpen starts a fresh one.
-        _fetching2 ??= new CancellationTokenSource();
+        _sharpening ??= new CancellationTokenSource();
         // At most three previews are fetched at once; each drain keeps taking requests until the
         // scheduler is empty.
         while (_drainers < 3 && _decodes.PendingCount > 0)
         {
             _drainers++;
-            _ = DrainAsync(_fetching2.Token);
+            _ = DrainAsync(_sharpening.Token);
         }
     }
 
