@@ -29,7 +29,7 @@ internal sealed class MediaControls : Grid
     internal const string FullScreenGlyph = "\uE740";
     internal const string WindowedGlyph = "\uE73F";
     private const double FullVolume = 1.0;
-    private const double VolumeSteps = 100;
+    private const double VolumeSteps = SoundSettings.Steps;
 
     private readonly Border _panel;
     private readonly Slider _seek;

@@ -31,7 +31,6 @@ public sealed class MediaViewer : Grid
 {
   private const long ChannelWait = 30000L;
   private const string CloseGlyph = "\uE8BB";
-  private const int WheelNotch = 120;
   /// <summary>
   /// These are the main-row plus and minus keys, which VirtualKey has no names for, kept beside Add
   /// and Subtract on the number pad.
@@ -1325,8 +1324,8 @@ public sealed class MediaViewer : Grid
     // delta of 40 three times makes one notch; a delta of -200 makes -1 notch and leaves -80 owed.
     // Integer division truncates toward zero, so the rest keeps the sign of the movement.
     _wheelRest += e.GetCurrentPoint(_stage).Properties.MouseWheelDelta;
-    var notches = _wheelRest / WheelNotch;
-    _wheelRest -= notches * WheelNotch;
+    var notches = _wheelRest / WheelStep.Notch;
+    _wheelRest -= notches * WheelStep.Notch;
 
     e.Handled = true;
     if (notches != 0)

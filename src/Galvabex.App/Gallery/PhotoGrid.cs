@@ -1984,13 +1984,13 @@ public sealed class PhotoGrid : Grid
             {
                 Show(BackdropOf(tile), shown, fresh: false);
             }
-            else if (_pictures.Get(row.Id, 0) is { } under)
+            else if (_pictures.Get(row.Id, MiniThumbSize) is { } under)
             {
                 Show(BackdropOf(tile), under, fresh: false);
             }
             Show(layer, bitmap, fresh: true);
         }
-        else if (_pictures.Get(row.Id, 0) is { } thumbnail)
+        else if (_pictures.Get(row.Id, MiniThumbSize) is { } thumbnail)
         {
             Show(BackdropOf(tile), thumbnail, fresh: false);
         }
@@ -2286,7 +2286,7 @@ public sealed class PhotoGrid : Grid
             BitmapImage icon = new();
             await icon.SetSourceAsync(stream);
             // Kept at size 0, where the backdrop looks for it.
-            _pictures.Put(id, 0, icon, TileDecode.MiniThumbCost);
+            _pictures.Put(id, MiniThumbSize, icon, TileDecode.MiniThumbCost);
             // The tile may have recycled, or be showing another row by now.
             if (_live.TryGetValue(index, out var now) && ReferenceEquals(now, tile) &&
                 _rows.TryGetValue(index, out var row) && string.Equals(row.Id, id, StringComparison.Ordinal))

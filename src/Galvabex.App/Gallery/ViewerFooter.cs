@@ -56,7 +56,7 @@ internal sealed class ViewerFooter : Grid
         _fullScreen = on;
         if (_full.Content is FontIcon glyph)
         {
-            glyph.Glyph = on ? "\uE73F" : "\uE740";
+            glyph.Glyph = on ? MediaControls.WindowedGlyph : MediaControls.FullScreenGlyph;
         }
 
         MediaViewer.Words(_full, on ? Text.ViewerLeaveFullScreen : Text.ViewerFullScreen, on ? Text.ViewerLeaveFullScreenWithKey : Text.ViewerFullScreenWithKey);
@@ -103,7 +103,7 @@ internal sealed class ViewerFooter : Grid
         _more.Margin = new Thickness(4, 0, 0, 0);
         _more.Click += (_, _) => MoreRequested?.Invoke(this, EventArgs.Empty);
 
-        _full = MediaViewer.NewChromeButton("\uE740", 16);
+        _full = MediaViewer.NewChromeButton(MediaControls.FullScreenGlyph, 16);
         _full.Margin = new Thickness(4, 0, 8, 0);
         _full.Click += (_, _) => FullScreenRequested?.Invoke(this, EventArgs.Empty);
 
