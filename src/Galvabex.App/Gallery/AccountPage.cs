@@ -87,8 +87,7 @@ public sealed class AccountPage : Grid
 
     public AccountPage()
     {
-        var body = new StackPanel { Margin = new Thickness(24) };
-        _body = body;
+        _body = new StackPanel { Margin = new Thickness(24) };
 
         var pad = new Grid();
         // The column stretches with the window but never grows beyond 488, so the gauges do not

@@ -96,9 +96,9 @@ public sealed class GridGeometry
         var at = 0;
         for (var section = 0; section < sections; section++)
         {
-            var first = days is null || days.Days == 0 ? 0 : days.BoundaryAt(section).Item1;
+            var first = days is null || days.Days == 0 ? 0 : days.BoundaryAt(section).First;
             var count = SectionCountOf(days, section, itemCount);
-            _sectionDay[section] = days is null || days.Days == 0 ? null : days.BoundaryAt(section).Item2;
+            _sectionDay[section] = days is null || days.Days == 0 ? null : days.BoundaryAt(section).Day;
             _sectionFirst[section] = first;
             _sectionRow[section] = at;
             _sectionTop[section] = top;
@@ -379,7 +379,6 @@ public sealed class GridGeometry
                 return size;
             }
         }
-        var ladder = Metrics.Grid.SizeLadder;
-        return ladder[^1];
+        return Metrics.Grid.SizeLadder[^1];
     }
 }

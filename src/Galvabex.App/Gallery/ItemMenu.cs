@@ -43,9 +43,7 @@ public static class ItemMenu
             {
                 item.Foreground = new SolidColorBrush(palette.AttentionFg);
             }
-            // The lambda captures this per-iteration copy, so each item reports its own action.
-            var picked = action;
-            item.Click += (_, _) => chosen(picked);
+            item.Click += (_, _) => chosen(action);
             flyout.Items.Add(item);
         }
         flyout.ShowAt(over, new FlyoutShowOptions { Position = at });

@@ -1,6 +1,5 @@
 using Galvabex.App.Localisation;
 using Galvabex.App.Theme;
-using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Controls.Primitives;
@@ -395,7 +394,7 @@ internal sealed class MediaControls : Grid
             // Any change not made by a held drag, such as a key press or a tap on the track, is
             // undone on a later dispatcher pass. The player's level then stays at what was last
             // reported, and only a release calls SoundChanged.
-            DispatcherQueue.TryEnqueue((DispatcherQueueHandler)RestoreVolume);
+            DispatcherQueue.TryEnqueue(RestoreVolume);
             return;
         }
         // The slider's 0..100 maps to the player's 0..1, so 50 becomes 0.5. It is applied live but

@@ -55,7 +55,7 @@ public static class PlaybackFailure
 
         // Only reached when the native code matched none of the checks above; those lines carry no
         // code of their own.
-        var sentence = error switch
+        return error switch
         {
             MediaPlayerError.SourceNotSupported => MissingCodec,
             MediaPlayerError.NetworkError => WithCode(Localisation.Strings.Of(Localisation.Text.VideoNetworkError), extendedErrorCode),
@@ -63,7 +63,6 @@ public static class PlaybackFailure
             MediaPlayerError.DecodingError => WithCode(Localisation.Strings.Of(Localisation.Text.VideoDecodingError), extendedErrorCode),
             _ => WithCode(Localisation.Strings.Of(Localisation.Text.VideoWouldNotPlay), extendedErrorCode),
         };
-        return sentence;
     }
 
     /// <summary>Its own door: the only thing wrong is the computer, and every other message would send the reader to the wrong one.</summary>
