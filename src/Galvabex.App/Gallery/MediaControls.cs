@@ -358,8 +358,8 @@ internal sealed class MediaControls : Grid
             _ => HighGlyph,
         };
         // The label names the action the button will take, not the current state.
-        var muted = _muted ? Text.ViewerUnmute : Text.ViewerMute;
-        MediaViewer.Words(_speaker, muted, muted);
+        var label = _muted ? Text.ViewerUnmute : Text.ViewerMute;
+        MediaViewer.Words(_speaker, label, label);
     }
 
     private void PaintFullScreen()

@@ -1854,12 +1854,12 @@ public sealed class PhotoGrid : Grid
     {
         // This is true when nothing is picked; the accent colours are for a part or the whole
         // picked.
-        var picked = fill == DayFill.None;
+        var nothingPicked = fill == DayFill.None;
         // Anything picked paints the accent, a part as much as the whole.
-        box.Background = new SolidColorBrush(picked
+        box.Background = new SolidColorBrush(nothingPicked
             ? onPhoto ? Palette.CheckBg : Colors.Transparent
             : Palette.Accent);
-        box.BorderBrush = new SolidColorBrush(picked
+        box.BorderBrush = new SolidColorBrush(nothingPicked
             ? onPhoto ? Palette.CheckFg : palette.WindowSubTextFg
             : Palette.Accent);
         if (box.Children[0] is FontIcon icon)

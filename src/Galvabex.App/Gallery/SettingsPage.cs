@@ -274,15 +274,15 @@ public sealed class SettingsPage : Grid
         var p = Palette.For(mode);
         Background = new SolidColorBrush(p.WindowBg);
         _heading.Foreground = new SolidColorBrush(p.WindowFg);
-        foreach (var ink in new[] { _themeLabel, _languageLabel, _account, _channel, _version, _website, _cache })
+        foreach (var block in new[] { _themeLabel, _languageLabel, _account, _channel, _version, _website, _cache })
         {
-            ink.Foreground = new SolidColorBrush(p.WindowSubTextFg);
+            block.Foreground = new SolidColorBrush(p.WindowSubTextFg);
         }
 
         _linkInk.Color = p.WindowActiveTextFg;
-        foreach (var by in _sections)
+        foreach (var section in _sections)
         {
-            by.Foreground = new SolidColorBrush(p.WindowActiveTextFg);
+            section.Foreground = new SolidColorBrush(p.WindowActiveTextFg);
         }
 
         // Saved before the rows are painted so that later ShowPreferences calls paint with this
