@@ -57,14 +57,14 @@ public sealed partial class MainWindow
         RailStack.Margin = new Thickness(0, 6, 0, 0);
         RailStack.Spacing = 24;
         RailButtons.Spacing = 6;
-        _railMenu = NewRailButton("\uE700", Text.MainMenu);
+        _railMenu = NewRailButton(Glyph.Menu, Text.MainMenu);
         // The menu button only toggles the menu and is not one of the selectable panes.
         _railMenu.Click += (_, _) => _menu?.Toggle();
         RailMenu.Children.Add(_railMenu);
-        AddRailButton("\uE91B", Text.PaneGallery);
-        AddRailButton("\uE896", Text.PaneDownloads);
-        AddRailButton("\uE8B7", Text.PaneMirrorFolder);
-        AddRailButton("\uE713", Text.PaneSettings);
+        AddRailButton(Glyph.Photo, Text.PaneGallery);
+        AddRailButton(Glyph.Downloads, Text.PaneDownloads);
+        AddRailButton(Glyph.Folder, Text.PaneMirrorFolder);
+        AddRailButton(Glyph.Settings, Text.PaneSettings);
         PaintRail();
         PaintTileSizes();
     }

@@ -369,7 +369,7 @@ public sealed partial class MainWindow
         SelectionLead.Spacing = 4;
         SelectionTools.Spacing = 4;
 
-        _selectionClear = HeaderButton("\uE8BB");
+        _selectionClear = HeaderButton(Glyph.Close);
         _selectionClear.Click += (_, _) => _grid?.ClearSelection();
         SelectionLead.Children.Add(_selectionClear);
 
