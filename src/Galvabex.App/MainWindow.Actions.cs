@@ -122,7 +122,7 @@ public sealed partial class MainWindow : Window
                 () => _ = RevealCopiesAsync(mirror, ids)));
         else
             Notify(Strings.Format(Text.CopiedToFolderPartly, copied, ids.Count), false,
-                new ToastAction(Strings.Of(Text.ToastDetails), () => SelectPane(1)));
+                new ToastAction(Strings.Of(Text.ToastDetails), () => SelectPane((int)ShellPane.Downloads)));
     }
 
     /// <summary>opens what got copied: a lone copy gets its own file highlighted in its
@@ -407,7 +407,7 @@ public sealed partial class MainWindow : Window
             BorderThickness = new Thickness(0), CornerRadius = new CornerRadius(4),
         };
         ButtonFills.Install(_downloadButton);
-        _downloadButton.Click += (_, _) => SelectPane(1);
+        _downloadButton.Click += (_, _) => SelectPane((int)ShellPane.Downloads);
         DownloadTrack.Children.Add(_downloadButton);
         // The header is carved again on both size and layout changes, so the carved area keeps
         // matching where the track sits.

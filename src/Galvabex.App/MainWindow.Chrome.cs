@@ -117,7 +117,7 @@ public sealed partial class MainWindow
     private void SelectPane(int index)
     {
         // The viewer belongs to the gallery, so it is closed whenever another pane is chosen.
-        if (index != 0)
+        if (index != (int)ShellPane.Gallery)
         {
             _viewer?.Close();
         }
@@ -140,18 +140,18 @@ public sealed partial class MainWindow
         TakeKeyboard();
         // Each of these panes reloads its figures every time it is shown, so it never shows stale
         // numbers.
-        if (index == 2)
+        if (index == (int)ShellPane.MirrorFolder)
         {
             _mirrorPage?.Refresh();
         }
-        if (index == 3)
+        if (index == (int)ShellPane.Settings)
         {
             Describe();
             CheckForUpdatesAsync(true);
             _settingsPage?.ShowPreferences(_preferences, Autostart.IsOn());
             ShowCacheAsync();
         }
-        if (index == 4)
+        if (index == (int)ShellPane.Account)
         {
             Describe();
             RefreshAccount();
@@ -171,7 +171,7 @@ public sealed partial class MainWindow
             _box.TakeKeyboard();
             return;
         }
-        if (_pane != 0)
+        if (_pane != (int)ShellPane.Gallery)
         {
             return;
         }
@@ -187,7 +187,7 @@ public sealed partial class MainWindow
     {
         // Keys are routed only on the gallery pane, while signed in, and when no box or menu is
         // open. Anything already handled is left alone.
-        if (e.Handled || _gone || !_signedIn || _box is { IsOpen: true } || _pane != 0 || _menu is { IsOpen: true })
+        if (e.Handled || _gone || !_signedIn || _box is { IsOpen: true } || _pane != (int)ShellPane.Gallery || _menu is { IsOpen: true })
         {
             return;
         }
@@ -234,7 +234,7 @@ public sealed partial class MainWindow
 
     private void ShowPlaceholder()
     {
-        Placeholder.Visibility = _pane == 0 && (_library?.Count ?? 0) == 0 ? Visibility.Visible : Visibility.Collapsed;
+        Placeholder.Visibility = _pane == (int)ShellPane.Gallery && (_library?.Count ?? 0) == 0 ? Visibility.Visible : Visibility.Collapsed;
     }
 
     private void PaintRail()
@@ -413,7 +413,7 @@ public sealed partial class MainWindow
 
     private void RefreshAccount()
     {
-        if (_pane != 4 || _accountPage == null)
+        if (_pane != (int)ShellPane.Account || _accountPage == null)
         {
             return;
         }
@@ -469,7 +469,7 @@ public sealed partial class MainWindow
                     disk);
             }
             // A refresh that arrived while counting asks for another pass.
-            while (_recountAccount && _pane == 4);
+            while (_recountAccount && _pane == (int)ShellPane.Account);
         }
         catch (Exception ex) when (ex is InvalidOperationException or IOException or DbException)
         {

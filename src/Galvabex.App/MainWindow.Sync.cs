@@ -276,7 +276,7 @@ public sealed partial class MainWindow : Window
         Panes.Children.Add(_settingsPage);
 
         _accountPage = new Gallery.AccountPage { Visibility = Visibility.Collapsed };
-        _accountPage.ChooseFolderRequested += (_, _) => SelectPane(2);
+        _accountPage.ChooseFolderRequested += (_, _) => SelectPane((int)Shell.ShellPane.MirrorFolder);
         Panes.Children.Add(_accountPage);
 
         // Removed and re-added so the placeholder is the last child and draws over the panes; hit
@@ -310,7 +310,7 @@ public sealed partial class MainWindow : Window
         // Unavailable, which rules the command out with no further ceremony.
         ShowSelection();
 
-        int startPane = Diagnostics.WindowShot.Pane(_args) ?? 0;
+        int startPane = Diagnostics.WindowShot.Pane(_args) ?? (int)Shell.ShellPane.Gallery;
         SelectPane(startPane);
 
         // A shot of the Transfers tab poses its state rather than waiting for
