@@ -621,7 +621,7 @@ public sealed partial class MainWindow
         _minimumScale = Scale();
         // The minimum is 380 by 480 at 100% scale. At a scale of 1.5 it becomes about 570 by 720
         // pixels.
-        presenter.PreferredMinimumWidth = WindowGeometry.ToPixels(380, _minimumScale);
-        presenter.PreferredMinimumHeight = WindowGeometry.ToPixels(480, _minimumScale);
+        presenter.PreferredMinimumWidth = WindowGeometry.ToPixels(WindowGeometry.MinimumWidth, _minimumScale);
+        presenter.PreferredMinimumHeight = WindowGeometry.ToPixels(WindowGeometry.MinimumHeight, _minimumScale);
     }
 }

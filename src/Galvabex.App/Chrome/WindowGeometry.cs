@@ -13,7 +13,7 @@ public readonly record struct WindowPlacement(WindowRect Bounds, bool Maximised 
 public static class WindowGeometry
 {
     /// <summary>The smallest window, at 100% scale.</summary>
-    private const int MinimumWidth = 380, MinimumHeight = 480;
+    public const int MinimumWidth = 380, MinimumHeight = 480;
 
     /// <summary>The window a first start opens, at 100% scale.</summary>
     private const int DefaultWidth = 1200, DefaultHeight = 800;
