@@ -16,7 +16,7 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Shapes;
 using Windows.System;
-using DWindow = Windows.Foundation.Rect;
+using Rect = Windows.Foundation.Rect;
 using Text = Galvabex.App.Localisation.Text;
 using Bitmap = Microsoft.UI.Xaml.Media.Imaging.BitmapImage;
 
@@ -33,7 +33,7 @@ public sealed class MainMenu : Grid
     private const double MenuWidth = 274;
     private const double AvatarSize = 48;
     private const double CoverHeight = 134;
-    private const double CoverSlideLeft = 24;
+    private const double CoverAvatarLeft = 24;
     private const double CoverAvatarTop = 20;
     private const double CoverTextLeft = 26;
     private const double CoverNameTop = 84;
@@ -103,7 +103,7 @@ public sealed class MainMenu : Grid
 
         // The clip tracks the control each time it resizes, so the drawer is not drawn outside
         // the menu's bounds while it slides.
-        SizeChanged += (_, _) => { _clip.Rect = new DWindow(0, 0, ActualWidth, ActualHeight); Clip = _clip; };
+        SizeChanged += (_, _) => { _clip.Rect = new Rect(0, 0, ActualWidth, ActualHeight); Clip = _clip; };
 
         _scrim = new Grid { Background = _scrimFill, Opacity = 0 };
         // Any press on the scrim closes the menu. Presses on the panel never reach the scrim
@@ -130,20 +130,20 @@ public sealed class MainMenu : Grid
             HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center,
         };
-        var slider = new Grid { Width = AvatarSize, Height = AvatarSize };
-        slider.Children.Add(_disc);
-        slider.Children.Add(_initials);
+        var avatar = new Grid { Width = AvatarSize, Height = AvatarSize };
+        avatar.Children.Add(_disc);
+        avatar.Children.Add(_initials);
 
         _name = CoverLine(15, FontWeights.SemiBold, _ink);
         _phone = CoverLine(13, FontWeights.Normal, _subInk);
 
         var cover = new Canvas { Height = CoverHeight };
-        cover.Children.Add(slider);
+        cover.Children.Add(avatar);
         cover.Children.Add(_name);
         cover.Children.Add(_phone);
 
-        Canvas.SetLeft(slider, CoverSlideLeft);
-        Canvas.SetTop(slider, CoverAvatarTop);
+        Canvas.SetLeft(avatar, CoverAvatarLeft);
+        Canvas.SetTop(avatar, CoverAvatarTop);
         Canvas.SetLeft(_name, CoverTextLeft);
         Canvas.SetTop(_name, CoverNameTop);
         Canvas.SetLeft(_phone, CoverTextLeft);
@@ -208,13 +208,13 @@ public sealed class MainMenu : Grid
         footer.Children.Add(_version);
 
         // Pressing the cover opens Account too.
-        var cognizant = new HandRow { Background = _clear };
-        cognizant.Children.Add(cover);
+        var coverRow = new HandRow { Background = _clear };
+        coverRow.Children.Add(cover);
         // The press is marked handled so it stops at the cover.
-        cognizant.PointerPressed += (_, e) => { Choose(ShellPane.Account); e.Handled = true; };
+        coverRow.PointerPressed += (_, e) => { Choose(ShellPane.Account); e.Handled = true; };
 
         Stack(Column(
-                cognizant,
+                coverRow,
                 accountRow.Panel,
                 galleryRow.Panel,
                 downloadsRow.Panel,
