@@ -72,23 +72,23 @@ internal sealed class Toast : Grid
             Margin = new Thickness(20, 0, 0, 0),
             Visibility = Visibility.Collapsed,
         };
-        var window = new Hyperlink
+        var hyperlink = new Hyperlink
         {
             Foreground = new SolidColorBrush(Palette.ToastLinkFg),
             UnderlineStyle = UnderlineStyle.None,
         };
-        window.Inlines.Add(_linkWords);
+        hyperlink.Inlines.Add(_linkWords);
         // Goes through Act, so the note is put away before the action runs.
-        window.Click += (_, _) => Act();
-        _link.Inlines.Add(window);
+        hyperlink.Click += (_, _) => Act();
+        _link.Inlines.Add(hyperlink);
 
-        var words = new Grid();
-        words.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        words.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-        words.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        words.Children.Add(_ring);
-        words.Children.Add(_words);
-        words.Children.Add(_link);
+        var line = new Grid();
+        line.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        line.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        line.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        line.Children.Add(_ring);
+        line.Children.Add(_words);
+        line.Children.Add(_link);
         // The ring stays in column 0, the default, and collapses to nothing there when no work is
         // shown.
         Grid.SetColumn(_words, 1);
@@ -100,7 +100,7 @@ internal sealed class Toast : Grid
             Background = new SolidColorBrush(Palette.ToastBg),
             CornerRadius = new CornerRadius(8),
             Padding = new Thickness(20, 12, 20, 12),
-            Child = words,
+            Child = line,
         });
 
         _linger = queue.CreateTimer();
