@@ -40,14 +40,14 @@ public sealed partial class MainWindow
             return;
         }
         var summary = _downloads.Summary;
-        var mode = Palette.For(_mode);
+        var palette = Palette.For(_mode);
         // The track is shown only while downloads are running or paused.
         DownloadTrack.Visibility = summary.IsBusy || summary.IsPaused ? Visibility.Visible : Visibility.Collapsed;
         _downloadBar.Value = summary.Fraction;
         _downloadBar.ShowPaused = summary.IsPaused;
         _downloadCount.Text = Strings.Format(summary.IsPaused ? Text.DownloadsPausedAt : Text.DownloadsProgress, summary.Settled, summary.Total);
-        _downloadCount.Foreground = new SolidColorBrush(mode.WindowSubTextFg);
-        ButtonFills.Paint(_downloadButton, Palette.StripFill(mode, false), Palette.StripFillOver(mode), Palette.StripFillPressed(mode));
+        _downloadCount.Foreground = new SolidColorBrush(palette.WindowSubTextFg);
+        ButtonFills.Paint(_downloadButton, Palette.StripFill(palette, false), Palette.StripFillOver(palette), Palette.StripFillPressed(palette));
         ToolTipService.SetToolTip(_downloadButton, Strings.Of(Text.PaneDownloads));
         AutomationProperties.SetName(_downloadButton, Strings.Of(Text.PaneDownloads));
     }
@@ -239,22 +239,22 @@ public sealed partial class MainWindow
 
     private void PaintRail()
     {
-        var mode = Palette.For(_mode);
+        var palette = Palette.For(_mode);
         if (_railMenu != null)
         {
-            ButtonFills.Paint(_railMenu, Palette.RailFill(mode, false), Palette.RailFillOver(mode, false), Palette.RailFillPressed(mode));
+            ButtonFills.Paint(_railMenu, Palette.RailFill(palette, false), Palette.RailFillOver(palette, false), Palette.RailFillPressed(palette));
             if (_railMenu.Content is FontIcon glyph)
             {
-                glyph.Foreground = new SolidColorBrush(Palette.RailGlyph(mode, false));
+                glyph.Foreground = new SolidColorBrush(Palette.RailGlyph(palette, false));
             }
         }
         for (var i = 0; i < _railButtons.Count; i++)
         {
             var raised = i == _pane;
-            ButtonFills.Paint(_railButtons[i], Palette.RailFill(mode, raised), Palette.RailFillOver(mode, raised), Palette.RailFillPressed(mode));
+            ButtonFills.Paint(_railButtons[i], Palette.RailFill(palette, raised), Palette.RailFillOver(palette, raised), Palette.RailFillPressed(palette));
             if (_railButtons[i].Content is FontIcon glyph)
             {
-                glyph.Foreground = new SolidColorBrush(Palette.RailGlyph(mode, raised));
+                glyph.Foreground = new SolidColorBrush(Palette.RailGlyph(palette, raised));
             }
         }
     }
