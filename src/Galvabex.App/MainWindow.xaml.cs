@@ -745,14 +745,14 @@ public sealed partial class MainWindow : Window
             return AccountStorage.MayOpenAccount(
                 await AccountStorage.MigrateAsync(_root, userId));
         }
-        catch (Exception unseen) when (unseen is IOException or UnauthorizedAccessException
+        catch (Exception failure) when (failure is IOException or UnauthorizedAccessException
             or InvalidOperationException)
         {
             Say(new SyncStatus(
                 Strings.Format(
                     Text.LibraryCouldNotBeMoved,
                     GalvabexDirectories.AccountsIn(_root),
-                    unseen.Message),
+                    failure.Message),
                 false));
             return false;
         }
