@@ -156,7 +156,7 @@ public sealed class MainMenu : Grid
             Margin = new Thickness(0, 0, ToggleRight, 0),
         };
 
-        var accountRow = NewRow("\uE77B", Text.PaneAccount, ShellPane.Account);
+        var accountRow = NewRow(Glyph.Account, Text.PaneAccount, ShellPane.Account);
         var galleryRow = NewRow(Glyph.Photo, Text.PaneGallery, ShellPane.Gallery);
         var mirrorRow = NewRow(Glyph.Folder, Text.PaneMirrorFolder, ShellPane.MirrorFolder);
         var settingsRow = NewRow(Glyph.Settings, Text.PaneSettings, ShellPane.Settings);
@@ -373,7 +373,7 @@ public sealed class MainMenu : Grid
     {
         var stack = new StackPanel { Orientation = Orientation.Vertical };
         foreach (var child in children) stack.Children.Add(child);
-        var scroll = new ScrollViewer
+        return new ScrollViewer
         {
             Content = stack,
             VerticalAlignment = VerticalAlignment.Stretch,
@@ -383,7 +383,6 @@ public sealed class MainMenu : Grid
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
             ZoomMode = ZoomMode.Disabled,
         };
-        return scroll;
     }
 
     /// <summary>
@@ -454,8 +453,7 @@ public sealed class MainMenu : Grid
 
     private Microsoft.UI.Xaml.Shapes.Rectangle NewDivider()
     {
-        var divider = new Microsoft.UI.Xaml.Shapes.Rectangle { Height = DividerHeight, Fill = _dividerFill, Margin = new Thickness(0, 8, 0, 8) };
-        return divider;
+        return new Microsoft.UI.Xaml.Shapes.Rectangle { Height = DividerHeight, Fill = _dividerFill, Margin = new Thickness(0, 8, 0, 8) };
     }
 
     private void Choose(ShellPane pane)
@@ -552,7 +550,7 @@ public sealed class MainMenu : Grid
     {
         // Closed means shifted left by the full panel width, so the drawer sits just outside the
         // clip. Open means X = 0.
-        double toX = open ? 0 : -274;
+        double toX = open ? 0 : -MenuWidth;
         double toOpacity = open ? 1 : 0;
 
         // Without a loaded tree there is nothing to animate. Any running storyboard is dropped and
