@@ -8,14 +8,14 @@ namespace Galvabex.App.Sync;
 
 /// <summary>
 /// Owns the local mirror: where it lives, whether the catalogue says anything,
-/// and the pass that brings the two together (ADR 0022).
+/// and the pass that brings the two together.
 /// </summary>
 /// <remarks>
 /// <para>
 /// <b>Concurrency.</b> <see cref="FillAsync"/> may be called many times — the
 /// settings page's button, account switch, login or unlock — and a second pass
 /// overlapping the first would plan from the same copy of the index and then
-/// double its bookkeeping (the mirror paragraph of ADR 0005). It is made
+/// double its bookkeeping. It is made
 /// single-flight here, where the pass is driven, rather than in the engine.
 /// </para>
 /// </remarks>
@@ -28,7 +28,7 @@ public sealed class MirrorController : IDisposable
     public const string AutoSyncKey = "mirror_auto_sync";
 
     /// <summary>
-    /// Milliseconds between two <see cref="Progressed"/> beats for one entry (ADR 0024).
+    /// Milliseconds between two <see cref="Progressed"/> beats for one entry.
     /// </summary>
     public const long ProgressInterval = 100L;
 
@@ -38,7 +38,7 @@ public sealed class MirrorController : IDisposable
     private readonly CancellationTokenSource _stopping = new();
 
     // How to say what we last said, and whether a pass was running — so that it
-    // can be said again to a view that was not listening (ADR 0031).
+    // can be said again to a view that was not listening.
     private Func<string?>? _saying;
     private bool _working;
 
@@ -48,14 +48,14 @@ public sealed class MirrorController : IDisposable
     private bool _disposed;
 
     // Reset at the start of each fill and incremented per run, so a busy start
-    // announces itself as first only once (ADR 0031).
+    // announces itself as first only once.
     private int _announced;
 
     /// <summary>
     ///  Initialises a new instance, which will begin with the default attributes.
     /// </summary>
     /// <param name="db">The account database, naming what the catalogue says.</param>
-    /// <param name="indexPath">Where the mirror keeps its own database (ADR 0011).</param>
+    /// <param name="indexPath">Where the mirror keeps its own database.</param>
     /// <param name="channel">Who is talking to Telegram, now — absent when signed out.</param>
     /// <exception cref="ArgumentException">When a string is wrong.</exception>
     /// <exception cref="ArgumentNullException">When a value is missing.</exception>
@@ -71,29 +71,28 @@ public sealed class MirrorController : IDisposable
     }
 
     /// <summary>
-    /// Tells the page what the mirror is doing, and whether a pass is running. ADR 0031.
+    /// Tells the page what the mirror is doing, and whether a pass is running.
     /// </summary>
     public event EventHandler<MirrorStatus>? StatusChanged;
 
     /// <summary>
-    /// Carries the announcement of a run beginning, so that a busy start announces itself
-    /// (ADR 0031).
+    /// Carries the announcement of a run beginning, so that a busy start announces itself.
     /// </summary>
     public event EventHandler<MirrorPassStart>? PassBeginning;
 
     /// <summary>
-    /// Carries each transfer step (ADR 0031), raised on the pass's thread.
+    /// Carries each transfer step, raised on the pass's thread.
     /// </summary>
     public event EventHandler<TransferStep>? Transferred;
 
     /// <summary>
     /// Carries the bytes downloaded so far for an entry, at most one beat per
-    /// entry per <see cref="ProgressInterval"/> (ADR 0024).
+    /// entry per <see cref="ProgressInterval"/>.
     /// </summary>
     public event EventHandler<TransferProgress>? Progressed;
 
     /// <summary>
-    /// The entries the last fill held back, there for the next window's opening (ADR 0042).
+    /// The entries the last fill held back, there for the next window's opening.
     /// </summary>
     public IReadOnlyList<string> HeldBack { get; private set; } = Array.Empty<string>();
 
@@ -101,14 +100,14 @@ public sealed class MirrorController : IDisposable
     /// <value>The full path of the folder, or <see langword="null"/>.</value>
     public string? Root { get => _root; }
 
-    /// <summary>Whether new media arrives on its own (ADR 0022).</summary>
+    /// <summary>Whether new media arrives on its own.</summary>
     /// <value>A <see cref="bool" /> value.</value>
     public bool AutoSync { get; private set; }
 
     /// <summary>
     /// What cloud service, if any, manages the mirror folder. Detected from the
     /// folder's path alone — it never reads the folder's contents, so evicted
-    /// files are not recalled. (ADR 0041 Phase 4.)
+    /// files are not recalled.
     /// </summary>
     /// <value>What was detected for the current folder; unset until a folder is used.</value>
     public CloudSyncRoot Cloud { get; private set; }
@@ -165,7 +164,7 @@ public sealed class MirrorController : IDisposable
             return;
         }
 
-        // The full path is the key in every placement (ADR 0022), so a folder is
+        // The full path is the key in every placement, so a folder is
         // always stored as it is spelled now.
         string full = Path.GetFullPath(root);
 
@@ -191,7 +190,7 @@ public sealed class MirrorController : IDisposable
 
         await _db.Settings.SetAsync(RootKey, _root, cancellationToken).ConfigureAwait(false);
 
-        // When the folder is inside a cloud root, the status says so (ADR 0041).
+        // When the folder is inside a cloud root, the status says so.
         CloudSyncRoot cloud = Cloud;
         Report(() => cloud.IsInsideSyncRoot
             ? Strings.Format(Text.MirrorInsideCloudStatus, cloud.Provider ?? Strings.Of(Text.ACloudFolder))
@@ -206,7 +205,7 @@ public sealed class MirrorController : IDisposable
         => _index is null ? new Dictionary<MirrorState, int>() : await _index.Entries.CountByStateAsync(cancellationToken).ConfigureAwait(false);
 
     /// <summary>
-    /// All placements, for the grid's caption and each cell's (ADR 0024, 0041).
+    /// All placements, for the grid's caption and each cell's.
     /// </summary>
     /// <param name="cancellationToken">A signal that this should be aborted.</param>
     /// <returns>The placements in finding order.</returns>
@@ -214,7 +213,7 @@ public sealed class MirrorController : IDisposable
         => _index is null ? Array.Empty<MirrorPlacement>() : await _index.Entries.AllPlacementsAsync(cancellationToken).ConfigureAwait(false);
 
     /// <summary>
-    /// The mirror state of each of these entries, without a file to hand. ADR 0038.
+    /// The mirror state of each of these entries, without a file to hand.
     /// </summary>
     /// <param name="ids">The grid's page.</param>
     /// <param name="cancellationToken">A signal that this should be aborted.</param>
@@ -247,12 +246,12 @@ public sealed class MirrorController : IDisposable
 
     /// <summary>
     /// The Gallery's copy of an entry, when the mirror has one and the mirror is
-    /// open — absolute, and known to lie inside the mirror (ADR 0016).
+    /// open — absolute, and known to lie inside the mirror.
     /// </summary>
     /// <remarks>
     /// This is the only road from an id to a path in either direction, so the
     /// check that a path derived from the catalogue has not crossed the mirror's
-    /// edge lives here and nowhere else (ADR 0017).
+    /// edge lives here and nowhere else.
     /// </remarks>
     /// <param name="id">The catalogue's identity.</param>
     /// <param name="cancellationToken">A signal that this should be aborted.</param>
@@ -299,7 +298,7 @@ public sealed class MirrorController : IDisposable
     }
 
     /// <summary>
-    /// Takes back every refusal that the last fill held back (ADR 0042), in one
+    /// Takes back every refusal that the last fill held back, in one
     /// call for the whole list.
     /// </summary>
     /// <param name="cancellationToken">A signal that this should be aborted.</param>
@@ -322,7 +321,7 @@ public sealed class MirrorController : IDisposable
     }
 
     /// <summary>
-    /// Ends an automatic refusal (ADR 0045): one call for the whole list,
+    /// Ends an automatic refusal: one call for the whole list,
     /// which stops the next fill declaring it again while the limit still
     /// excludes it.
     /// </summary>
@@ -345,7 +344,7 @@ public sealed class MirrorController : IDisposable
 
     /// <summary>
     /// Moves the local copies of the selected entries to the recycle bin and marks
-    /// them declined, so the next fill does not fetch them again (ADR 0043).
+    /// them declined, so the next fill does not fetch them again.
     /// </summary>
     /// <remarks>
     /// Nothing without a folder and an index — which a window whose mirror never
@@ -368,7 +367,7 @@ public sealed class MirrorController : IDisposable
 
         IReadOnlyDictionary<string, MirrorState> states = await StatesAsync(ids, cancellationToken).ConfigureAwait(false);
 
-        // Only where the index holds it — never only where one clone believes it (ADR 0033).
+        // Only where the index holds it — never only where one clone believes it.
         string[] present = [.. ids.Where(id => states.TryGetValue(id, out MirrorState state) && state == MirrorState.Mirrored)];
 
         var recycled = new RecycleBin();
@@ -420,7 +419,7 @@ public sealed class MirrorController : IDisposable
     /// <remarks>
     /// <para>Does nothing when there is no folder, no index, no channel, or a pass
     /// is already running. The settings page calls this on open; account switch,
-    /// login and unlock call it too, because each fills the pool the policy measures (ADR 0023).</para>
+    /// login and unlock call it too, because each fills the pool the policy measures.</para>
     /// </remarks>
     /// <param name="cancellationToken">A signal that this should be aborted.</param>
     /// <returns>The report, or <see langword="null"/> when it did not run.</returns>
@@ -463,7 +462,7 @@ public sealed class MirrorController : IDisposable
                 // throttled at the end of one run is reported at once in the next.
                 report = await engine.RunAsync(progress: new Relay(this), cancellationToken: pass.Token).ConfigureAwait(false);
 
-                // There for the next window's opening (ADR 0042).
+                // There for the next window's opening.
                 HeldBack = report.HeldBack;
                 // The status is marked working only when entries remain, so a view that asks again
                 // between runs learns a pass is still going.
@@ -521,12 +520,12 @@ public sealed class MirrorController : IDisposable
     private void Report(string text, bool working) => Publish(text, working, null);
 
     // Remember how to say it, so that a view that asks again can be answered
-    // in the words of the moment (ADR 0031).
+    // in the words of the moment.
     private void Report(Func<string?> say, bool working) => Publish(say(), working, say);
 
     /// <summary>
-    /// Says again what was last said, for a view that was not listening then
-    /// (ADR 0031). Does nothing when there is nothing that can be said again.
+    /// Says again what was last said, for a view that was not listening then.
+    /// Does nothing when there is nothing that can be said again.
     /// </summary>
     public void SayAgain()
     {
@@ -576,7 +575,7 @@ public sealed class MirrorController : IDisposable
     {
         private readonly MirrorController _owner = owner;
 
-        // One per run, so each run starts with a fresh throttle (ADR 0024).
+        // One per run, so each run starts with a fresh throttle.
         private readonly ProgressThrottle _throttle = new(ProgressInterval);
 
         public void Note(TransferStep step)
@@ -598,7 +597,7 @@ public sealed class MirrorController : IDisposable
             }
         }
 
-        // From the pass's thread; at most one beat per entry per interval (ADR 0024, 0041).
+        // From the pass's thread; at most one beat per entry per interval.
         public void Progress(string id, long downloaded)
         {
             // The clock is Environment.TickCount64, in milliseconds, matching the interval's unit.
@@ -612,8 +611,8 @@ public sealed class MirrorController : IDisposable
 
 /// <summary>
 /// Decides whether a progress beat should be said: only when the entry changes
-/// hands, or when at least an interval has passed since the word was given
-/// (ADR 0024). Extracted so the rule is testable apart from its raising.
+/// hands, or when at least an interval has passed since the word was given.
+/// Extracted so the rule is testable apart from its raising.
 /// </summary>
 public sealed class ProgressThrottle(long interval)
 {
@@ -655,10 +654,10 @@ public sealed class ProgressThrottle(long interval)
     }
 }
 
-/// <summary>What views say where <see cref="MirrorController"/> is announced (ADR 0031).</summary>
+/// <summary>What views say where <see cref="MirrorController"/> is announced.</summary>
 /// <param name="Text">What to say in the bar, or <see langword="null"/> for what to remove.</param>
 /// <param name="Working">Whether a pass is running now — so that an asking view learns it, not only hears it.</param>
 public readonly record struct SyncStatus(string? Text, bool Working);
 
-/// <summary>What a grid page declares so that it can draw placements (ADR 0022).</summary>
+/// <summary>What a grid page declares so that it can draw placements.</summary>
 public sealed record AccountLibrary(GalvabexDatabase Database, string Previews);
