@@ -42,17 +42,17 @@ internal sealed class CodeStep : IntroStep
         : base(host)
     {
         // Five boxes until the server has a length for a code to have.
-        _boxes = Boxes(5);
+        _boxes = Boxes(CodeBoxLayout.DefaultBoxes);
 
         // One line instead of boxes when the server says the code is a word or a phrase.
-        _word = Field(300, AuthMessages.CodePlaceholder(CodeShape.Digits));
+        _word = Field(ControlWidth, AuthMessages.CodePlaceholder(CodeShape.Digits));
         _word.Visibility = Visibility.Collapsed;
-        Add(_word, 0, 96);
+        Add(_word, 0, ControlTop);
 
-        _wait = Line(string.Empty, 13, 300, TextAlignment.Center);
+        _wait = Line(string.Empty, 13, ControlWidth, TextAlignment.Center);
         Add(_wait, 0, ResendTop);
 
-        _resend = new IntroLink(string.Empty, 300) { Visibility = Visibility.Collapsed };
+        _resend = new IntroLink(string.Empty, ControlWidth) { Visibility = Visibility.Collapsed };
         _resend.Pressed += (_, _) => Resend();
         Add(_resend, 0, ResendTop);
 
@@ -287,7 +287,7 @@ internal sealed class CodeStep : IntroStep
     {
         var boxes = new CodeBoxes(count);
         boxes.Completed += (_, code) => Check(code);
-        Add(boxes, CodeBoxLayout.RowLeft(count, 300), 96);
+        Add(boxes, CodeBoxLayout.RowLeft(count, ControlWidth), ControlTop);
         return boxes;
     }
 }

@@ -18,12 +18,12 @@ internal sealed class EmailStep : IntroStep
 
     public EmailStep(IntroPage host) : base(host)
     {
-        _address = Field(300, Strings.Of(Text.EmailAddressPlaceholder));
-        _code = Field(300, Strings.Of(Text.CodePlaceholder));
+        _address = Field(ControlWidth, Strings.Of(Text.EmailAddressPlaceholder));
+        _code = Field(ControlWidth, Strings.Of(Text.CodePlaceholder));
         // Starts hidden because the address is asked for first; Update swaps the two fields.
         _code.Visibility = Visibility.Collapsed;
-        Add(_address, 0, 96);
-        Add(_code, 0, 96);
+        Add(_address, 0, ControlTop);
+        Add(_code, 0, ControlTop);
     }
 
     public override string Title => Strings.Of(_wantsCode ? Text.EnterTheCode : Text.AddLoginEmail);

@@ -56,7 +56,7 @@ public abstract class IntroStep : Canvas
 
     // Small link under the button, centred. Null hides it.
     public virtual string? LinkText => null;
-    public virtual double LinkTop => 368;
+    public virtual double LinkTop => IntroPage.LinkTop;
 
     // Whether the back arrow appears on this page.
     public virtual bool HasBack => false;

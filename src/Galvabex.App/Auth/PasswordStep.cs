@@ -32,20 +32,20 @@ internal sealed class PasswordStep : IntroStep
 
     public PasswordStep(IntroPage host) : base(host)
     {
-        _password = Secret(300, Strings.Of(Text.PasswordPlaceholder));
-        _recovery = Field(300, Strings.Of(Text.RecoveryCodePlaceholder));
+        _password = Secret(ControlWidth, Strings.Of(Text.PasswordPlaceholder));
+        _recovery = Field(ControlWidth, Strings.Of(Text.RecoveryCodePlaceholder));
         _recovery.Visibility = Visibility.Collapsed;
         Add(_password, 0, PasswordTop);
         // Both fields sit on the same spot. Exactly one is visible at a time, switched by
         // StartRecovery.
         Add(_recovery, 0, PasswordTop);
 
-        _hint = Line(string.Empty, 13, width: 300);
-        _note = Line(string.Empty, 13, width: 300);
+        _hint = Line(string.Empty, 13, width: ControlWidth);
+        _note = Line(string.Empty, 13, width: ControlWidth);
 
         // The height is capped so the hint and note cannot push into the button below. The note is
         // ellipsised, and its tooltip carries the text in full.
-        _notes = new StackPanel { Width = 300, MaxHeight = 84, Orientation = Orientation.Vertical, Spacing = 6 };
+        _notes = new StackPanel { Width = ControlWidth, MaxHeight = IntroColumn.NotesHeight, Orientation = Orientation.Vertical, Spacing = 6 };
         _note.TextTrimming = TextTrimming.CharacterEllipsis;
         ToolTipService.SetToolTip(_note, AuthMessages.NoRecovery);
         _notes.Children.Add(_hint);

@@ -36,7 +36,7 @@ internal sealed class PhoneStep : IntroStep
         _country = new ComboBox
         {
             Width = ControlWidth,
-            Height = 61,
+            Height = FieldHeight,
             IsEditable = true,
             PlaceholderText = Strings.Of(Text.PhoneCountry),
             FontFamily = new FontFamily("Segoe UI Variable Text, Segoe UI"),
