@@ -1,4 +1,3 @@
-using GalvabexColor = Windows.UI.Color;
 using Microsoft.UI;
 using Microsoft.UI.Composition;
 using Microsoft.UI.Text;
@@ -85,5 +84,5 @@ public sealed class IntroLink : Grid
     /// <summary>
     /// Only the ink brush changes. The label already points at it, so the new colour shows at once.
     /// </summary>
-    public void Paint(GalvabexColor colour) => _ink.Color = colour;
+    public void Paint(Windows.UI.Color colour) => _ink.Color = colour;
 }

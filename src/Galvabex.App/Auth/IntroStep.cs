@@ -1,4 +1,3 @@
-using GalvabexColor = Windows.UI.Color;
 using Microsoft.UI;
 using Microsoft.UI.Composition;
 using Microsoft.UI.Text;
