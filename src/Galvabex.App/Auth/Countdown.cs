@@ -27,9 +27,7 @@ public static class Countdown
             return 0;
         }
 
-        var actual = startedAt.AddSeconds(timeoutSeconds);
-
-        var remaining = actual - now;
+        var remaining = startedAt.AddSeconds(timeoutSeconds) - now;
 
         // Rounded up: 0.2 seconds left still shows as 1, so the link appears only once the wait is
         // truly over.

@@ -730,13 +730,11 @@ public sealed class SyncService : IAsyncDisposable
             // Blank name parts are dropped, so a first name alone gives "Ann" and not "Ann " with
             // a trailing space.
             var account = string.Join(' ', identifier.Where(static part => !string.IsNullOrWhiteSpace(part)));
-            var phone = me.PhoneNumber;
-            var when = me.Usernames?.ActiveUsernames?.FirstOrDefault(static handle => !string.IsNullOrWhiteSpace(handle));
 
             AccountId = me.Id;
             Account = string.IsNullOrWhiteSpace(account) ? me.PhoneNumber : account;
-            Phone = phone;
-            Username = when;
+            Phone = me.PhoneNumber;
+            Username = me.Usernames?.ActiveUsernames?.FirstOrDefault(static handle => !string.IsNullOrWhiteSpace(handle));
             IsPremium = me.IsPremium;
 
             AvatarPath = await AvatarOfAsync(client, me, cancellationToken).ConfigureAwait(false);
