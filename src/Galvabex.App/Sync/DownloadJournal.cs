@@ -137,14 +137,14 @@ public sealed class DownloadJournal
             return;
         }
 
-        var count = walking with { Downloaded = Math.Max(0, downloaded) };
-        if (count == walking)
+        var updated = walking with { Downloaded = Math.Max(0, downloaded) };
+        if (updated == walking)
         {
             return;
         }
 
-        _log[at] = count;
-        Progressed?.Invoke(this, count);
+        _log[at] = updated;
+        Progressed?.Invoke(this, updated);
     }
 
     public void Clear()
