@@ -42,7 +42,7 @@ public static class BrandMark
         // Thrown here rather than inside Path.Combine, so the public paths fail on null with the
         // argument named.
         ArgumentNullException.ThrowIfNull(baseDirectory);
-        return global::System.IO.Path.Combine(baseDirectory, Folder, file);
+        return Path.Combine(baseDirectory, Folder, file);
     }
 
     /// <summary>The candidates' one existence check — see <see cref="Locate"/>.</summary>

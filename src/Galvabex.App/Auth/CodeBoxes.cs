@@ -57,7 +57,7 @@ internal sealed partial class CodeBoxes : Grid
             {
                 Width = 40,
                 Height = 50,
-                BorderThickness = new global::Microsoft.UI.Xaml.Thickness(4),
+                BorderThickness = new Thickness(4),
                 BorderBrush = _idle,
                 CornerRadius = new CornerRadius(4),
                 Child = character,
